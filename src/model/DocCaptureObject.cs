@@ -1,0 +1,9 @@
+namespace FrimsLib.model
+{
+    public class DocCaptureObject
+    {
+        public DocCaptureObject()
+        {
+        }
+    }
+}

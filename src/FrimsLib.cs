@@ -712,6 +712,21 @@ namespace FrimsLib
         public const string TMP_PATH = @"\tmp";
         private static string WORK_PATH = "";
 
+        public static string FrimsConnectStr
+        {
+            get { return Constant.db_frims; }
+        }
+
+        public static class DBConnection
+        {
+            public const string DBName = "Brims";
+
+            public static string Connection
+            {
+                get { return Constant.db_con; }
+            }
+        }
+
         public static string GetWorkPath()
         {
             if (string.IsNullOrEmpty(WORK_PATH))

@@ -40,6 +40,11 @@ namespace FrimsLib
             return strRet;
         }
 
+        public static string Serialize<T>(T item)
+        {
+            return Serialize((Object)item);
+        }
+
         public static string Serialize<T>(List<T> list)
         {
             JavaScriptSerializer ser = new JavaScriptSerializer();

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.Odbc;
 
-namespace ValteVan.safe
+namespace FrimsLib.safe
 {
     public class BasicUserInfo
     {

@@ -1,4 +1,4 @@
-namespace ValteVan.safe
+namespace FrimsLib.safe
 {
     class CustomerObject
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ValteVan.tsp
+namespace FrimsLib.tsp
 {
     public class TspSlow
     {

@@ -1,0 +1,19 @@
+#!/bin/bash
+# Installs what is missing (as root), builds everything, starts the SQL Server stand-in and runs
+# every test. Extra arguments go to xunit.console (for example: -class FrimsLib.Tests.GeoTests).
+set -e
+root="$(cd "$(dirname "$0")" && pwd)"
+need=""
+for p in mono-devel unixodbc unixodbc-dev odbc-postgresql libgdiplus postgresql; do
+    dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
+done
+if [ -n "$need" ]; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y $need
+fi
+cd "$root"
+dotnet build tests/FrimsLib.Tests -c Release -nologo -v q
+bash stubs/sqlserver/start.sh
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+cd "$(mktemp -d)"
+mono "$runner" "$root/tests/FrimsLib.Tests/bin/Release/net48/FrimsLib.Tests.dll" -noshadow "$@"

@@ -4,7 +4,7 @@
 set -e
 root="$(cd "$(dirname "$0")" && pwd)"
 need=""
-for p in mono-devel unixodbc unixodbc-dev odbc-postgresql libgdiplus postgresql; do
+for p in mono-devel unixodbc unixodbc-dev odbc-postgresql libgdiplus postgresql gcc libc6-dev; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then
@@ -13,6 +13,7 @@ if [ -n "$need" ]; then
 fi
 cd "$root"
 dotnet build tests/FrimsLib.Tests -c Release -nologo -v q
+dotnet build example -c Release -nologo -v q
 bash stubs/sqlserver/start.sh
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 cd "$(mktemp -d)"

@@ -51,8 +51,7 @@ namespace FrimsLib.cube
         }
 
         /// <summary>
-        /// Same flow as UploadAs400Pro, but the returned list always stays empty; failures show
-        /// only in the unflagged delete log.
+        /// Same flow as UploadAs400Pro, staging to the delete log.
         /// </summary>
         public List<string> DeleteAs400Pro(List<CubeObject> cubeObjList, string phone, safe.BasicUserInfo userObj)
         {
@@ -75,6 +74,7 @@ namespace FrimsLib.cube
                 }
                 else
                 {
+                    lsRes.Add(errMsg);
                     SaveCubeJsonDeleteData(phone, data);
                 }
             }

@@ -38,7 +38,7 @@ namespace FrimsLib.exchg
             {
                 JavaScriptSerializer jsSerializer = new JavaScriptSerializer();
                 CubeObject cubeObj = jsSerializer.Deserialize<CubeObject>(data);
-                SubmitCubeInfo(cubeObj, CellNo, data, userObj);
+                strRet = SubmitCubeInfo(cubeObj, CellNo, data, userObj);
                 if (string.IsNullOrEmpty(strRet))
                 {
                     result.status = "OK";

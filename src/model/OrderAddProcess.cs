@@ -576,8 +576,6 @@ namespace FrimsLib.model
             sb.Append("', OD_Contact='");
             sb.Append(ChangeData(obj.OD_Contact));
 
-            // OD_OrderTime is in the SET and also in the WHERE. The WHERE uses the raw string, the
-            // SET uses the reformatted one.
             if (!String.IsNullOrEmpty(obj.OD_OrderTime))
             {
                 sb.Append("', OD_OrderTime='");
@@ -707,19 +705,9 @@ namespace FrimsLib.model
             sb.Append("', OD_Resource='");
             sb.Append(ChangeData(obj.OD_Resource));
 
-            // The WHERE does not include OD_ID or OD_UnitId, so it matches by order number,
-            // sequence, type, department and exact order time. Every row with the same key is
-            // changed.
-            sb.Append("' where OD_OrderNo='");
-            sb.Append(EscapeSql(obj.OD_OrderNo));
-            sb.Append("' and OD_SeqId='");
-            sb.Append(EscapeSql(obj.OD_SeqId));
-            sb.Append("' and OD_Type='");
-            sb.Append(EscapeSql(obj.OD_Type)); 
-            sb.Append("' and OD_DepartId='");
-            sb.Append(EscapeSql(obj.OD_DepartId));
-            sb.Append("' and OD_OrderTime='");
-            sb.Append(EscapeSql(obj.OD_OrderTime));
+            // The WHERE takes the OD_ID of the order AddOrrder found, so only that row is changed.
+            sb.Append("' where OD_ID='");
+            sb.Append(EscapeSql(obj.OD_ID));
             sb.Append("'");
 
             return sb.ToString();

@@ -64,11 +64,10 @@ namespace FrimsLib.geo
                             ret.data.Add(tmp_json);
                         }
                     }
-                    else
+                    // A missing route file leaves GetOrders' error in ret as it is.
+                    else if (ret.status == "OK")
                     {
                         ret.status = "Error";
-                        // data is cleared to drop whatever was added earlier, so it holds only the
-                        // error message.
                         ret.data.Clear();
                         ret.data.Add("Parameter Named Start is not correct.");
                     }

@@ -91,8 +91,8 @@ namespace FrimsLib.ords
                     {
                         NearStopLoc loc = new NearStopLoc();
 
-                        loc.Loc_Lat = DataConvert.GetLong(dtRow["Loc_Lat"].ToString());
-                        loc.Loc_Long = DataConvert.GetLong(dtRow["Loc_Long"].ToString());
+                        loc.Loc_Lat = DataConvert.GetDouble(dtRow["Loc_Lat"].ToString());
+                        loc.Loc_Long = DataConvert.GetDouble(dtRow["Loc_Long"].ToString());
                         loc.Local_TimeStamp= dtRow["Local_TimeStamp"].ToString();
 
                         string jstr = Json.Serialize(loc);

@@ -65,6 +65,7 @@ namespace FrimsLib.ords
                     }
                     orders.Add(order);
                 }
+                WriteRoute(unit, ret);
             }
             else
             {

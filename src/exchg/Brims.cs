@@ -7,6 +7,7 @@ using Exchg.Elog;
 using Exchg.Location;
 using Exchg.Version;
 using Exchg.Upload;
+using DBAsset = ValteVan.texchg.TDBAsset;
 
 namespace FrimsLib.exchg
 {

@@ -2,6 +2,7 @@ using System.Data.Odbc;
 using  Exchg.Utilties;
 using Exchg.DB;
 using Encryption.Keys;
+using Result = FrimsLib.Result;
 
 namespace ValteVan.texchg
 {
@@ -46,7 +47,7 @@ namespace ValteVan.texchg
             if (strRet != Constant.OK)
             {
                 result.status = "Error";
-                result.data.Add(data);
+                result.data.Add(strRet);
             }
             else
             {

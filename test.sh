@@ -16,5 +16,9 @@ dotnet build tests/FrimsLib.Tests -c Release -nologo -v q
 dotnet build example -c Release -nologo -v q
 bash stubs/sqlserver/start.sh
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-cd "$(mktemp -d)"
-mono "$runner" "$root/tests/FrimsLib.Tests/bin/Release/net48/FrimsLib.Tests.dll" -noshadow "$@"
+# The runner works in the test assembly's folder: a copy in a temporary folder keeps the files the
+# tests write out of the checkout.
+work="$(mktemp -d)"
+cp -r "$root/tests/FrimsLib.Tests/bin/Release/net48/." "$work"
+cd "$work"
+mono "$runner" FrimsLib.Tests.dll -noshadow "$@"

@@ -237,8 +237,8 @@ namespace FrimsLib
          */
         public String SendFile(IncomingWebRequestContext webRequestContext, Stream data)
         {
-            // Result starts as "Received" and is replaced only when reading the headers throws, so
-            // a request with no frims headers still answers "Received".
+            // Result starts as "Received" and is replaced by the error text SendFileProcess.Process
+            // returns, or by the exception text when reading the headers or saving throws.
             Parameters pm = new Parameters();
             pm.Result = "Received";
             // The header indexer returns null for an absent header, so a missing field stays null
@@ -268,6 +268,8 @@ namespace FrimsLib
                 {
                     dir = "E:\\brimswebservice\\local\\test";
                 }
+                string strErr = new SendFileProcess().Process(pm, data);
+                if (strErr != null) pm.Result = strErr;
             }
             catch (Exception e)
             {

@@ -64,7 +64,8 @@ namespace FrimsLib.file
 
         private static bool IsInsideFolder(string folder, string fullname)
         {
-            string basePath = System.IO.Path.GetFullPath(folder).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            // SaveFile joins the name to the folder with '\\', so the folder ends with that too.
+            string basePath = System.IO.Path.GetFullPath(folder).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + "\\";
             string target = System.IO.Path.GetFullPath(fullname);
             return target.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }

@@ -221,7 +221,7 @@ namespace FrimsLib.file
             else if (parameters.Mode == DOC) strSql = GetDocCaptureSql(userInfo.Asset_ID, parameters, values);
             else if (parameters.Mode == SGN) strSql = GetSignatureSql(userInfo.Asset_ID, parameters, values);
 
-            return strSql = "";
+            return strSql;
         }
 
         private string GetOrderImageSql(Parameters parameters, List<string> values)

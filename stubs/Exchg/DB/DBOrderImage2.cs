@@ -14,11 +14,9 @@ namespace Exchg.DB
             {
                 byte[] img = Convert.FromBase64String(ImgIn);
                 long odId = Convert.ToInt64(str2);
-                string folder = (Directory.Exists("E:") ? "E:" : "C:") + "\\brimswebservice\\server\\orderimgs";
-                string file = folder + "\\" + odId + "_" + num2 + ".jpg";
+                string file = Elog.Folders.Server("orderimgs") + odId + "_" + num2 + ".jpg";
                 if (DBUtil.Execute("update Brims.dbo.OrderDetail set OD_Pic_Dir" + (num2 == 2 ? 2 : 1) + "=? where OD_ID=?", file, odId) == 0)
                     return "The order is not existing: " + odId;
-                Directory.CreateDirectory(folder);
                 File.WriteAllBytes(file, img);
                 return Constant.OK;
             });

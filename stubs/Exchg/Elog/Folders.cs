@@ -1,4 +1,4 @@
-// Stand-in for the maker's Exchg library: the server's folders its DocCapture and Upload classes write to.
+// Stand-in for the maker's Exchg library: the server's folders its order-image, DocCapture and Upload classes write to.
 using System.IO;
 
 namespace Exchg.Elog

@@ -41,8 +41,11 @@ namespace FrimsLib
 
         public Result GetMapCode(String user, String pswd, String code)
         {
+            Result r = DBParameters.CheckUser(user, pswd, code);
+            if (r.status != "OK")
+                return r;
             GeoProcess h = new GeoProcess();
-            Result r = h.GetMapSrc(code);
+            r = h.GetMapSrc(r.data[0]);
             return r;
         }
 

@@ -21,7 +21,7 @@ namespace FrimsLib.Tests
                 Db.Run(Db.Brims, "DELETE FROM " + sql + " BETWEEN 9600 AND 9699");
             // Eastern daylight time: an hour ahead of the code's fixed -18000000 ms.
             Db.Run(Db.Brims, "INSERT INTO Department (Dept_ID, Dept_Name, Dept_TimeZone) VALUES (9601, 'RJ', -14400000)");
-            Db.Run(Db.Brims, "INSERT INTO Asset (Asset_ID, Dept_ID, Asset_EntityID, Asset_Phone) VALUES (9601, 9601, ?, '6135559601'), (9602, 9601, 'RJ-9602', '6135559602')", Code);
+            Db.Run(Db.Brims, "INSERT INTO Asset (Asset_ID, Dept_ID, Asset_EntityID, Asset_Phone, Asset_User, Asset_Pswd) VALUES (9601, 9601, ?, '6135559601', 'rj9601', 'pw'), (9602, 9601, 'RJ-9602', '6135559602', null, null)", Code);
         }
 
         static long AddOrder(string no, int type, int status, DateTime time, double lat, DateTime? arrived = null)
@@ -34,14 +34,14 @@ namespace FrimsLib.Tests
         [Fact]
         public void MapSrcAndMapCodeGiveTheScriptThenTheUnits()
         {
-            foreach (Result r in new[] { sp.GetMapSrc(Code), sp.GetMapCode("user", "pswd", Code) })
+            foreach (Result r in new[] { sp.GetMapSrc(Code), sp.GetMapCode("rj9601", "pw", "6135559601") })
             {
                 Assert.Equal("OK", r.status);
                 Assert.Equal("https://maps.googleapis.com/maps/api/js?key=YOUR_GOOGLE_MAPS_API_KEY", r.data[0]);
                 Assert.Equal(new[] { "9601", "9602" }, r.data.Skip(1).OrderBy(u => u));
             }
-            Result bad = sp.GetMapSrc("RJ-none");
-            Assert.Equal(new[] { "Error", "Cannot use our apps" }, new[] { bad.status }.Concat(bad.data));
+            foreach (Result bad in new[] { sp.GetMapSrc("RJ-none"), sp.GetMapCode("rj9601", "px", "6135559601") })
+                Assert.Equal(new[] { "Error", "Cannot use our apps" }, new[] { bad.status }.Concat(bad.data));
         }
 
         // The server's route folder for today and the unit, made first as the real server has it.

@@ -87,6 +87,15 @@ namespace FrimsLib.Tests
         }
 
         [Fact]
+        public void PushFlagsOfAnAssetAddedWithoutThemAreFalse()
+        {
+            Db.Run(Db.Brims, "INSERT INTO Asset (Asset_ID, Dept_ID, Asset_User, Asset_Pswd, Asset_Pin, Asset_Phone) VALUES (9104, 9101, 'drv9104', 'pw', '5504', '6135559104')");
+            List<bool> flags;
+            Assert.Equal("OK", asset.GetPushFlgDB("9104", out flags));
+            Assert.Equal(new[] { false, false, false, false }, flags);
+        }
+
+        [Fact]
         public void CheckAuthorityLetsTroubleShootingThroughOnce()
         {
             string input = key.Encryption(512, "drv9101,pw,5501,45");

@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace FrimsLib
 {
     public class Constant
@@ -21,16 +23,25 @@ namespace FrimsLib
         public const string MSG_MSG_NO_CORRECT = "The message data structure is not correct!";
         public const string MSG_ORDER_NO_CORRECT = "The order update data structure is not correct!";
 
-        public const string db1 = "Driver={SQL Server};Server=brims.example\\SQLEXPRESS;Database=Brims;UID=sa;PWD=<password>;";
-        public const string db3 = "Driver={SQL Server};Server=brims-data.example;Database=Brims;UID=sa;PWD=<password>;";
-        public const string db_frims = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>;";
+        public static readonly string db1 = Conn("db1");
+        public static readonly string db3 = Conn("db3");
+        public static readonly string db_frims = Conn("db_frims");
 
-        public const string db2_1 = "Driver={iSeries Access ODBC DRIVER};System=10.10.10.202;DSN=AS400;UID=<user-1>;PWD=<password>;Protocol=TCPIP";
-        public const string db2_2 = "Driver={iSeries Access ODBC DRIVER};System=10.10.10.202;DSN=AS400;UID=<user-2>;PWD=<password>;Protocol=TCPIP";
+        public static readonly string db2_1 = Conn("db2_1");
+        public static readonly string db2_2 = Conn("db2_2");
 
         public static string msg = null;
 
-        public static string db_con = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>;";
-        public static string db2_con = "Driver={iSeries Access ODBC DRIVER};System=10.10.10.202;DSN=AS400;UID=<user-2>;PWD=<password>;Protocol=TCPIP";
+        public static string db_con = Conn("db_frims");
+        public static string db2_con = Conn("db2_2");
+
+        /// <summary>
+        /// The named entry of the host's connectionStrings settings (src/App.config holds them), or null.
+        /// </summary>
+        public static string Conn(string name)
+        {
+            ConnectionStringSettings setting = ConfigurationManager.ConnectionStrings[name];
+            return setting == null ? null : setting.ConnectionString;
+        }
     }
 }

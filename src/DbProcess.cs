@@ -7,7 +7,7 @@ namespace FrimsLib
 {
     internal class DbProcess
     {
-        public const string DB_FRIMS = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>;";
+        public static readonly string DB_FRIMS = Constant.Conn("db_frims");
 
         public string GetCount(string connString, string sql, out int cnt)
         {

@@ -8,9 +8,9 @@ namespace FrimsLib.cube
 {
     class CubePro
     {
-        private string connstra = "Driver={iSeries Access ODBC DRIVER};System=10.10.10.202;DSN=AS400;UID=<user>;PWD=<password>;Protocol=TCPIP";
-        private string connstrm = "Driver={SQL Server};Server=webserver.example\\SQLEXPRESS;UID=sa;PWD=<password>;DATABASE=MinovioMobile";
-        public const string db_frims = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>;";
+        private string connstra = Constant.Conn("cube_as400");
+        private string connstrm = Constant.Conn("cube_minovio");
+        public static readonly string db_frims = Constant.Conn("db_frims");
 
         /// <summary>
         /// Returns only the error messages, one per failed object; an empty list means every object

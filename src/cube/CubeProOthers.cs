@@ -16,7 +16,7 @@ namespace FrimsLib.cube
         /// Connection string for the SQL Server staging database that every SaveCube* method writes
         /// to; the midrange connection comes from the caller instead.
         /// </summary>
-        private string connstrm = "Driver={SQL Server};Server=WEBSERVER\\SQLEXPRESS;UID=sa;PWD=<password>;DATABASE=MinovioMobile";
+        private string connstrm = Constant.Conn("minovio");
 
         /// <summary>
         /// Stages one JSON row per cube in SaveCubeJson and returns only the error texts, so an

@@ -17,7 +17,7 @@ namespace FrimsLib.cube
         /// SQL Server staging database; the midrange connection string comes from
         /// BasicUserInfo.Conn_String.
         /// </summary>
-        private string connstrm = "Driver={SQL Server};Server=WEBSERVER\\SQLEXPRESS;UID=sa;PWD=<password>;DATABASE=MinovioMobile";
+        private string connstrm = Constant.Conn("minovio");
 
         /// <summary>
         /// Unlike the staging-only path, a TrmNo of "NULL" is kept as is here; only null or empty

@@ -10,7 +10,7 @@ namespace FrimsLib.cube
 {
     public class DataProMs
     {
-        public const string db_frims = "Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=<user>;PWD=<password>;";
+        public static readonly string db_frims = Constant.Conn("dataproms_frims");
 
         //Get Asset Info by cellno
         public string GetUserInfo(string cellno, out BasicUserInfo bUserInfo)

@@ -55,7 +55,7 @@ namespace FrimsLib.doc
             {
                 string sqlstr = GetInsertImgAsFileSql(type, unit, note, fileName);
                 DbProcess proObj = new DbProcess();                
-                string ret = proObj.SetData("Driver={SQL Server};Server=dbhost.example;Database=Brims;UID=sa;PWD=<password>;", sqlstr);
+                string ret = proObj.SetData(Constant.Conn("doc_brims"), sqlstr);
                 if (ret != null)
                     return "Database operation error";
             }

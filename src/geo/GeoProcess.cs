@@ -187,7 +187,7 @@ namespace FrimsLib.geo
             String unitSql = "SELECT Asset_ID FROM Brims.dbo.Asset WHERE Dept_ID='" + (depId ?? "").Replace("'", "''") + "'";
             DataTable dt;
             DbProcess db = new DbProcess();
-            String ss = db.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", unitSql, out dt);
+            String ss = db.GetData(Constant.Conn("brims"), unitSql, out dt);
             if (ss != null)
             {
                 ret.status = "Error";

@@ -22,7 +22,7 @@ namespace FrimsLib.model
             DataTable dataTable; 
             var sql = GetAssetInfoSql(customerId);
             var dbProcess = new DbProcess();
-            var msg = dbProcess.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<PASSWORD>;", sql, out dataTable);
+            var msg = dbProcess.GetData(Constant.Conn("asset_brims"), sql, out dataTable);
             if (msg != null)
             {
                 result.status = "Error";
@@ -207,7 +207,7 @@ namespace FrimsLib.model
             var sql = GetAssetInfoByDeptIdSql(dept, customerId);
             DataTable dataTable;
             DbProcess dbProcess = new DbProcess();
-            var msg = dbProcess.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<PASSWORD>;", sql, out dataTable);
+            var msg = dbProcess.GetData(Constant.Conn("asset_brims"), sql, out dataTable);
             if (msg != null)
             {
                 result.status = "Error";

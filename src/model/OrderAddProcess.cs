@@ -138,7 +138,7 @@ namespace FrimsLib.model
             {
                 OdbcConnection conn;
                 DbProcess db = new DbProcess();
-                string ss = db.OpenConnection("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", out conn);
+                string ss = db.OpenConnection(Constant.Conn("brims"), out conn);
                 if (ss == null)
                 {
                     bool replyQ;

@@ -200,7 +200,7 @@ namespace FrimsLib.model
             string result = null;
             DataTable dt;
             DbProcess db = new DbProcess();
-            result = db.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", sql, out dt);
+            result = db.GetData(Constant.Conn("brims"), sql, out dt);
             
             // A non-null return from GetData is taken as a failure, and its text is not passed on
             // to the caller. The caller sees only the generic message.
@@ -445,7 +445,7 @@ namespace FrimsLib.model
             string result = null;
             DataTable dt;
             DbProcess db = new DbProcess();
-            result = db.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", sql, out dt);
+            result = db.GetData(Constant.Conn("brims"), sql, out dt);
 
             if (result != null)
             {
@@ -510,7 +510,7 @@ namespace FrimsLib.model
             string result = null;
             DataTable dt;
             DbProcess db = new DbProcess();
-            result = db.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", sql, out dt);
+            result = db.GetData(Constant.Conn("brims"), sql, out dt);
 
             if (result != null)
             {
@@ -617,7 +617,7 @@ namespace FrimsLib.model
             string result = null;
             DataTable dt;
             DbProcess db = new DbProcess();
-            result = db.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", sql, out dt);
+            result = db.GetData(Constant.Conn("brims"), sql, out dt);
 
             if (result != null)
             {
@@ -678,7 +678,7 @@ namespace FrimsLib.model
             string result = null;
             DataTable dt;
             DbProcess db = new DbProcess();
-            result = db.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", sql, out dt);
+            result = db.GetData(Constant.Conn("brims"), sql, out dt);
 
             if (result != null)
             {

@@ -118,7 +118,7 @@ namespace FrimsLib.safe
 
             DbProcess dbOp = new DbProcess();
 
-            errMsg = dbOp.GetData("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=<user>;PWD=<password>;", cmdText, out dt);
+            errMsg = dbOp.GetData(Constant.Conn("user_brims"), cmdText, out dt);
 
             return errMsg;
         }

@@ -153,13 +153,9 @@ namespace FrimsLib
 
                 foreach (string sql in list)
                 {
-                    DataTable dt;
-                    errRet = GetData(conn, sql, out dt);
-                    if (errRet != null)
-                        continue;
-                    if (dt != null && dt.Rows.Count > 0)
-                        continue;
                     string debug = InsertData(conn, sql);
+                    if (errRet == null)
+                        errRet = debug;
                 }
             }
             return errRet;

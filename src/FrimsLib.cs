@@ -29,11 +29,10 @@ namespace FrimsLib
             // mError is null on success, otherwise the first folder that could not be created. The
             // file name is still returned either way.
             mError = null;
-            string fullpath = GetLogFullPath();
+            string fullpath = Utilities.GetLogPath() + "\\" + dt_now.Year.ToString() + "\\" + dt_now.Month.ToString() + "\\" + dt_now.Day.ToString();
             mError = Utilities.CheckPath(fullpath);
-            // One file per minute, named for example "20240503_1407_log.txt". DateTime.Now is read
-            // here and again in GetLogFullPath, so a call made just before midnight can put the
-            // file name's date in the next day's folder or the other way round.
+            // One file per minute, named for example "20240503_1407_log.txt". The folder and the
+            // file name take their date from the same reading of DateTime.Now.
             string fileName = fullpath + "\\" + dt_now.ToString("yyyyMMdd_HHmm") + "_log.txt";
 
             return fileName;
@@ -115,7 +114,7 @@ namespace FrimsLib
         }
 
         /// <summary>
-        /// Despite the name, this only makes sure the log root exists and has the Everyone rule.
+        /// Despite the name, this only makes sure the log root exists and has the service account's rule.
         /// Nothing is deleted here.
         /// </summary>
         public static void ClearOldLogs()
@@ -737,7 +736,7 @@ namespace FrimsLib
                 string drive = "C:";
                 if (Directory.Exists(PARENT_PATH))
                     drive = PARENT_PATH;
-                string parentPath = Path.Combine(drive, CLK_IT_PATH);
+                string parentPath = drive + "\\" + CLK_IT_PATH;
                 WORK_PATH = parentPath + DATA_PATH;
             }
             return WORK_PATH;
@@ -800,12 +799,13 @@ namespace FrimsLib
             string mError = null;
             try
             {
-                // Each folder is created and then given an Everyone FullControl allow rule. A
+                // Each folder is created and then given a FullControl allow rule for the account the
+                // service runs as, so no other account gains rights to it. A
                 // failure in either the create or the ACL step is reported as an error string. The
                 // "CheckPath" prefix appears even when CreateDir is called directly.
                 Directory.CreateDirectory(mPath);
                 DirectorySecurity d_sec = Directory.GetAccessControl(mPath);
-                d_sec.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, AccessControlType.Allow));
+                d_sec.AddAccessRule(new FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
                 Directory.SetAccessControl(mPath, d_sec);
 
             }
@@ -882,13 +882,12 @@ namespace FrimsLib
 
             for (int i = 0; i < len; i++)
             {
-                // Sums the code's characters as decimal digits, so "1234" sums to 10. The catch
-                // never fires, because getInteger swallows conversion errors and returns 0. A
-                // letter therefore adds 0 instead of failing the check.
+                // Sums the code's characters as decimal digits, so "1234" sums to 10. A letter or
+                // other non-digit fails the check.
                 string c = code.Substring(i, 1);
                 try
                 {
-                    my_sum += getInteger(c);
+                    my_sum += Int32.Parse(c);
                 }
                 catch
                 {
@@ -1066,12 +1065,13 @@ namespace FrimsLib
         }
         /// <summary>
         /// The finalizer only clears managed references. data may already be null if a caller set
-        /// it to null, and then Clear throws on the finalizer thread.
+        /// it to null, and then there is nothing to clear.
         /// </summary>
         ~Result()
         {
             status = null;
-            data.Clear();
+            if (data != null)
+                data.Clear();
             data = null;
         }
     }

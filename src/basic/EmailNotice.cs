@@ -24,8 +24,8 @@ namespace FrimsLib.basic
                 msg.To.Add(new MailAddress("support@itsolutions.example"));
                 msg.Subject = "FRIMS Wcf Error (AssetId: " + assetId + ")";
                 msg.Body = strBody + "\n";
-                SmtpClient smtp = new SmtpClient(URL);
-                smtp.Send(msg);
+                using (SmtpClient smtp = new SmtpClient(URL))
+                    smtp.Send(msg);
                 // Pauses the calling thread 200 ms after each send, which slows back-to-back
                 // notices.
                 Thread.Sleep(200);

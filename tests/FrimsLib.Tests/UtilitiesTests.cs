@@ -29,11 +29,11 @@ namespace FrimsLib.Tests
         }
 
         [Fact]
-        public void CheckSumAddsDigitsAndCountsOthersAsZero()
+        public void CheckSumAddsDigitsAndFailsOnOthers()
         {
             Assert.True(Utilities.CheckSum("1234", 10));
             Assert.False(Utilities.CheckSum("1234", 11));
-            Assert.True(Utilities.CheckSum("12a4", 7));
+            Assert.False(Utilities.CheckSum("12a4", 7));
         }
 
         [Fact]
@@ -93,6 +93,16 @@ namespace FrimsLib.Tests
             string mError = null;
             string file = Log.GetLogFileName(ref mError);
             Assert.EndsWith(" - route solved", File.ReadAllLines(file).Last());
+            Assert.EndsWith(":\\cytanix\\service\\FrimsApi\\log", Utilities.GetLogPath());
+        }
+
+        [Fact]
+        public void ResultWithoutDataIsFinalizedQuietly()
+        {
+            for (int i = 0; i < 100; i++)
+                new Result().data = null;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 }

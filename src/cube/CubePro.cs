@@ -23,7 +23,7 @@ namespace FrimsLib.cube
             {
                 // Dashes are stripped before serializing, so the logged JSON and the GUID01 key
                 // both carry the dashless form.
-                if (cubeObj.Guid.Contains("-"))
+                if (cubeObj.Guid != null && cubeObj.Guid.Contains("-"))
                     cubeObj.Guid = cubeObj.Guid.Replace("-", "");
 
                 // A missing terminal, or the literal text "NULL" in any case, is stored as "0".
@@ -58,7 +58,7 @@ namespace FrimsLib.cube
             List<string> lsRes = new List<string>();
             foreach (CubeObject cubeObj in cubeObjList)
             {
-                if (cubeObj.Guid.Contains("-"))
+                if (cubeObj.Guid != null && cubeObj.Guid.Contains("-"))
                     cubeObj.Guid = cubeObj.Guid.Replace("-", "");
 
                 if (string.IsNullOrEmpty(cubeObj.TrmNo) || cubeObj.TrmNo.ToUpper() == "NULL")

@@ -28,8 +28,8 @@ namespace FrimsLib.cube
             foreach (CubeObject cubeObj in cubeObjList)
             {
                 // Dashes are stripped before serializing, so the stored JSON carries the compact
-                // GUID form. A null Guid throws here and aborts the remaining items.
-                if (cubeObj.Guid.Contains("-"))
+                // GUID form. A null Guid is left as it is.
+                if (cubeObj.Guid != null && cubeObj.Guid.Contains("-"))
                     cubeObj.Guid = cubeObj.Guid.Replace("-", "");
                 // A missing terminal, or the literal text "NULL" in any case, is stored as "0" so
                 // the JSON always has a terminal value.
@@ -55,7 +55,7 @@ namespace FrimsLib.cube
             List<string> retList = new List<string>();
             foreach (CubeObject cubeObj in cubeObjList)
             {
-                if (cubeObj.Guid.Contains("-"))
+                if (cubeObj.Guid != null && cubeObj.Guid.Contains("-"))
                     cubeObj.Guid = cubeObj.Guid.Replace("-", "");
                 if (string.IsNullOrEmpty(cubeObj.TrmNo) || cubeObj.TrmNo.ToUpper() == "NULL")
                     cubeObj.TrmNo = "0";

@@ -28,7 +28,7 @@ namespace FrimsLib.cube
             List<string> retList = new List<string>();
             foreach (CubeObject cubeObj in cubeObjList)
             {
-                if (cubeObj.Guid.Contains("-"))
+                if (cubeObj.Guid != null && cubeObj.Guid.Contains("-"))
                     cubeObj.Guid = cubeObj.Guid.Replace("-", "");
                 if (string.IsNullOrEmpty(cubeObj.TrmNo))
                     cubeObj.TrmNo = "0";
@@ -64,7 +64,7 @@ namespace FrimsLib.cube
             List<string> retList = new List<string>();
             foreach (CubeObject cubeObj in cubeObjList)
             {
-                if (cubeObj.Guid.Contains("-"))
+                if (cubeObj.Guid != null && cubeObj.Guid.Contains("-"))
                     cubeObj.Guid = cubeObj.Guid.Replace("-", "");
                 if (string.IsNullOrEmpty(cubeObj.TrmNo))
                     cubeObj.TrmNo = "0";

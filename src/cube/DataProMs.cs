@@ -38,9 +38,8 @@ namespace FrimsLib.cube
                     bUserInfo.Asset_Phone = dr["Asset_Phone"].ToString().TrimEnd(new char[] { });
                     try
                     {
-                        // A DBNull value is not null here, so a missing customer gives an empty
-                        // string rather than skipping the assignment.
-                        if (dr["Cust_As_Cstr"] != null)
+                        // A missing customer gives a DBNull value, which leaves Conn_String unset.
+                        if (dr["Cust_As_Cstr"] != DBNull.Value)
                             bUserInfo.Conn_String = dr["Cust_As_Cstr"].ToString().TrimEnd(new char[] { });
                     }
                     catch (Exception ex)

@@ -81,9 +81,9 @@ namespace FrimsLib.doc
             try
             {                
                 byte[] sourceByte = Convert.FromBase64String(data);                
-                MemoryStream ms = new MemoryStream(sourceByte);
-                Bitmap bitmap = (Bitmap)Image.FromStream(ms);
-                bitmap.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                using (MemoryStream ms = new MemoryStream(sourceByte))
+                using (Bitmap bitmap = (Bitmap)Image.FromStream(ms))
+                    bitmap.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             catch
             {
@@ -141,7 +141,7 @@ namespace FrimsLib.doc
 
         private string GetInsertImgAsFileSql(string type, string unit, string note, string strFn)
         {
-            string strNote = note;
+            string strNote = note ?? "";
             string strUnit = unit;
             if (strNote.Length > 99)
                 strNote = strNote.Substring(0, 99);

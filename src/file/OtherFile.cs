@@ -39,6 +39,16 @@ namespace FrimsLib.file
                 return res;
             }
 
+            strErr = SaveIntoDb(userInfo.Asset_ID, strFn, head);
+
+            if (strErr != null)
+            {
+                res = new Result();
+                res.status = "Error";
+                res.data.Add(strErr);
+                return res;
+            }
+
             return res;
         }
 

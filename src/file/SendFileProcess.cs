@@ -154,10 +154,11 @@ namespace FrimsLib.file
         private string SaveFile(string fullname, System.IO.Stream stream)
         {
             string strErr = null;
+            System.IO.FileStream fs = null;
             try
             {
 
-                System.IO.FileStream fs = new System.IO.FileStream(fullname, System.IO.FileMode.Create);
+                fs = new System.IO.FileStream(fullname, System.IO.FileMode.Create);
                 byte[] btBytes = new byte[1024];
                 int i = 0;
                 int bytesRead;
@@ -167,13 +168,16 @@ namespace FrimsLib.file
                     i += bytesRead;
 
                 }
-                fs.Close();
-                stream.Close();
                
             }
             catch
             {
                 strErr = "Save File Error.";
+            }
+            finally
+            {
+                if (fs != null) fs.Close();
+                stream.Close();
             }
 
             return strErr;

@@ -10,7 +10,7 @@ namespace FrimsLib.file
         {
             Result res = null;
 
-            String shareFP = SysInfo.instance.GetDocumentCapturePath();
+            String shareFP = SysInfo.instance.GetSignaturePath();
 
             DateTime fpNow = DateTime.Now;
 
@@ -31,6 +31,16 @@ namespace FrimsLib.file
             string strFn = shareFP + "\\" + userInfo.Asset_ID + "_" + subId + file.Extension;
 
             string strErr = Utilities.WriteFile(strFn, f_bytes);
+
+            if (strErr != null)
+            {
+                res = new Result();
+                res.status = "Error";
+                res.data.Add(strErr);
+                return res;
+            }
+
+            strErr = SaveIntoDb(userInfo.Asset_ID, strFn, head);
 
             if (strErr != null)
             {

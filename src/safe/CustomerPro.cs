@@ -57,6 +57,9 @@ namespace FrimsLib.safe
         public string Delete(CustomerObject obj)
         {
             string err = null;
+            DbProcess proc = new DbProcess();
+
+            err = proc.SetData(Utilities.DBConnection.Connection, GetDeleteSql(obj));
 
             return err;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Data;
+using System.Security.Cryptography;
 using FrimsLib.safe;
 
 namespace FrimsLib.safe
@@ -29,7 +30,8 @@ namespace FrimsLib.safe
 
             if (obj != null)
             {
-                if (!(obj.User.Length >= 5 && obj.Pswd.Length >= 8 && obj.Company.Length >= 2 && obj.Address.Length > 0 && obj.City.Length >= 2 && obj.State.Length >= 2 && obj.Country.Length >= 2 && obj.PostCode.Length >= 6 && obj.Email.Length > 0 && obj.Phone.Length > 0) || obj.ProNoLen.Length == 0)
+                if (new[] { obj.User, obj.Pswd, obj.Company, obj.Address, obj.City, obj.State, obj.Country, obj.PostCode, obj.Email, obj.Phone, obj.ProNoLen }.Contains(null) ||
+                    !(obj.User.Length >= 5 && obj.Pswd.Length >= 8 && obj.Company.Length >= 2 && obj.Address.Length > 0 && obj.City.Length >= 2 && obj.State.Length >= 2 && obj.Country.Length >= 2 && obj.PostCode.Length >= 6 && obj.Email.Length > 0 && obj.Phone.Length > 0) || obj.ProNoLen.Length == 0)
                 {
                     rslt.status = "Error";
                     rslt.data.Add("Invalid Register Data");
@@ -61,6 +63,13 @@ namespace FrimsLib.safe
                     return rslt;
                 }
             }
+            else
+            {
+                rslt.status = "Error";
+                rslt.data.Add("Invalid Register Data");
+
+                return rslt;
+            }
 
             // Add customer 
             string ret = AddCustomer(obj);
@@ -75,8 +84,14 @@ namespace FrimsLib.safe
             ret = AddNew(obj);
             if (ret != null)
             {
+                CustomerObject cobj = GetCustomerObject(obj);
+                cobj.CustId = obj.CustId;
+                new CustomerPro().Delete(cobj);
+
                 rslt.status = "Error";
                 rslt.data.Add(ret);
+
+                return rslt;
             }
 
             rslt.data.Add(obj.Key);
@@ -151,7 +166,7 @@ namespace FrimsLib.safe
             sqlf.Append("ApiEmail,ApiPhone,ApiProNoLen,ApiKey,ApiStatus,PublishTime,EffectiveTime,CreateTime,UpdateTime,SysLocalDate) values ('");
             sqlf.Append(obj.CustId); sqlf.Append("',");
             sqlf.Append("'"); sqlf.Append(EscapeSql(obj.User)); sqlf.Append("',");
-            sqlf.Append("'"); sqlf.Append(EscapeSql(obj.Pswd)); sqlf.Append("',");
+            sqlf.Append("'"); sqlf.Append(PswdHash(obj.User, obj.Pswd)); sqlf.Append("',");
             sqlf.Append("'"); sqlf.Append(Utilities.CheckDbData(obj.Company)); sqlf.Append("',");
             sqlf.Append("'"); sqlf.Append(Utilities.CheckDbData(obj.Address)); sqlf.Append("',");
             sqlf.Append("'"); sqlf.Append(Utilities.CheckDbData(obj.City)); sqlf.Append("',");
@@ -171,6 +186,16 @@ namespace FrimsLib.safe
             string sql = sqlf.ToString();
 
             return sql;
+        }
+
+        // ApiPswd keeps a hash of the password salted by the user name; rows stored before it keep
+        // the plain password, so GetExistSql and GetKeySql accept either.
+        private static string PswdHash(string user, string pswd)
+        {
+            if (pswd == null)
+                return null;
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(pswd, Encoding.UTF8.GetBytes("ApiRegister:" + user), 10000))
+                return Convert.ToBase64String(kdf.GetBytes(32));
         }
 
         private string GetKey(RegistObject obj)
@@ -214,9 +239,11 @@ namespace FrimsLib.safe
             sqlf.Append(EscapeSql(key));
             sqlf.Append("' AND ApiUser='");
             sqlf.Append(EscapeSql(user));
-            sqlf.Append("' AND ApiPswd='");
+            sqlf.Append("' AND (ApiPswd='");
+            sqlf.Append(PswdHash(user, pswd));
+            sqlf.Append("' OR ApiPswd='");
             sqlf.Append(EscapeSql(pswd));
-            sqlf.Append("'");
+            sqlf.Append("')");
             string sql = sqlf.ToString();
 
             return sql;
@@ -269,9 +296,11 @@ namespace FrimsLib.safe
             sqlf.Append(EscapeSql(email));
             sqlf.Append("' AND ApiUser='");
             sqlf.Append(EscapeSql(user));
-            sqlf.Append("' AND ApiPswd='");
+            sqlf.Append("' AND (ApiPswd='");
+            sqlf.Append(PswdHash(user, pswd));
+            sqlf.Append("' OR ApiPswd='");
             sqlf.Append(EscapeSql(pswd));
-            sqlf.Append("'");
+            sqlf.Append("')");
             string sql = sqlf.ToString();
  
             return sql;

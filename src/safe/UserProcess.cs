@@ -125,7 +125,7 @@ namespace FrimsLib.safe
             bUserInfo.Asset_AppName = dr["Asset_AppName"].ToString().TrimEnd();
             bUserInfo.Asset_Phone = dr["Asset_Phone"].ToString().TrimEnd();
             bUserInfo.Asset_Pin = dr["Asset_Pin"].ToString().TrimEnd();
-            if (dr["Cust_As_Cstr"] != null)
+            if (dr["Cust_As_Cstr"] != DBNull.Value)
             {
                 bUserInfo.Conn_String = dr["Cust_As_Cstr"].ToString().TrimEnd();
             }

@@ -44,10 +44,15 @@ namespace FrimsLib.Tests
             Assert.Equal("OK", r.status);
             object custId = Db.Run(Db.Brims, "SELECT Cust_ID FROM Customer WHERE Cust_Name = ? AND Cust_Phone = '613-555-9401' AND Cust_Pro_Len = '7'", Company);
             Assert.Equal(r.data.Single(), Db.Run(Db.Brims, "SELECT ApiKey FROM ApiRegister WHERE CustId = ? AND ApiUser = 'acct9401' AND ApiStatus = 1", custId));
+            Assert.NotEqual("Secret9401", Db.Run(Db.Brims, "SELECT ApiPswd FROM ApiRegister WHERE CustId = ?", custId));
+            Assert.Equal("OK: " + r.data[0], Text(sp.GetKey("acct9401", "Secret9401", "acct9401@example.com")));
+            Assert.Equal("OK", sp.GetToken("acct9401", "Secret9401", r.data[0]).status);
 
             Assert.Equal("Error: Costomer Data is existing", Text(sp.Register(Registration())));
             Assert.Equal("Error: Invalid Register Data", Text(sp.Register(Registration(user: "abc"))));
             Assert.Equal("Error: Invalid Register Data", Text(sp.Register("{bad")));
+            Assert.Equal("Error: Invalid Register Data", Text(sp.Register("")));
+            Assert.Equal("Error: Invalid Register Data", Text(sp.Register(Registration(phone: null))));
             Assert.Equal("Error: Invalid Register Password Data", Text(sp.Register(Registration(pswd: "secret9401"))));
             Assert.Equal("Error: Invalid Register Email Data", Text(sp.Register(Registration(email: "acct9401.example.com"))));
             Assert.Equal("Error: Invalid Register Phone Data", Text(sp.Register(Registration(phone: "555-94"))));

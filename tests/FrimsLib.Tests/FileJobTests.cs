@@ -88,14 +88,15 @@ namespace FrimsLib.Tests
             string odId = AddOrder("FJ-9701-U");
             SysInfo si = SysInfo.instance;
             var folders = new[] { Tuple.Create("DOC", si.GetDocumentCapturePath()), Tuple.Create("ORD", si.GetServerOrderPath()), Tuple.Create("OIMG", si.GetServerOrderImgPath()),
-                Tuple.Create("ULOG", si.GetServerUploadLogPath()), Tuple.Create("SGN", si.GetDocumentCapturePath()), Tuple.Create("XYZ", si.GetServerOthersPath()) };
+                Tuple.Create("ULOG", si.GetServerUploadLogPath()), Tuple.Create("SGN", si.GetSignaturePath()), Tuple.Create("XYZ", si.GetServerOthersPath()) };
             string text = "file " + Guid.NewGuid();
             foreach (var f in folders)
             {
                 Assert.Equal("OK: ", Text(sp.UploadFile(Upload(f.Item1, odId, text: text + f.Item1))));
                 Assert.Contains(DayFiles(f.Item2, "." + f.Item1), n => File.ReadAllText(n) == text + f.Item1);
             }
-            Assert.EndsWith(".DOC", (string)Db.Run(Db.Brims, "SELECT DC_Url FROM DocCapture WHERE Asset_ID = 9701 AND DC_Type = 3 AND DC_Note = 'n9701' AND DC_Unit = ?", odId));
+            foreach (string m in new[] { "DOC", "ORD", "ULOG", "SGN", "XYZ" })
+                Assert.EndsWith("." + m, (string)Db.Run(Db.Brims, "SELECT DC_Url FROM DocCapture WHERE Asset_ID = 9701 AND DC_Type = 3 AND DC_Note = 'n9701' AND DC_Unit = ? AND DC_Url LIKE ?", odId, "%." + m));
             Assert.Equal(text + "OIMG", File.ReadAllText((string)Db.Run(Db.Brims, "SELECT OD_Pic_Dir1 FROM OrderDetail WHERE OD_ID = ?", long.Parse(odId))));
         }
 
@@ -151,6 +152,7 @@ namespace FrimsLib.Tests
             DocCapturePro dc = new DocCapturePro();
             Assert.Equal("Error: Input Data contain null or empty.", Text(dc.UploadDocCapture(Phone, "26", odId, "shot", "")));
             Assert.Equal("OK: ", Text(dc.UploadDocCapture(Phone, "26", odId, "shot", Convert.ToBase64String(png.ToArray()))));
+            Assert.Equal("OK: ", Text(dc.UploadDocCapture(Phone, "26", odId, null, Convert.ToBase64String(png.ToArray()))));
             Result r = sp.OrderScreenShotByOrderId("TOK9701", "9701", odId);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, Convert.FromBase64String(r.data.Single()).Take(2));
         }

@@ -76,7 +76,7 @@ namespace FrimsLib.safe
                         bUserInfo.Asset_Phone = row["Asset_Phone"].ToString().TrimEnd();
                         try
                         {
-                            if (row["Cust_As_Cstr"] != null)
+                            if (row["Cust_As_Cstr"] != DBNull.Value)
                             {
                                 bUserInfo.Conn_String = row["Cust_As_Cstr"].ToString().TrimEnd();
                             }

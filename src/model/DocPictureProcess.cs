@@ -88,6 +88,7 @@ namespace FrimsLib.model
                             {
                                 byte[] bytes = File.ReadAllBytes(fileName);
                                 string rex = Convert.ToBase64String(bytes);
+                                ret = new Result();
                                 ret.data.Add(rex);
                                 return ret;
                             }
@@ -101,6 +102,11 @@ namespace FrimsLib.model
                     }
                     else
                         continue;
+                }
+                if (ret.data.Count == 0)
+                {
+                    ret.status = "EMPTY";
+                    ret.data.Add("No data matching the selected condition");
                 }
             }
             else

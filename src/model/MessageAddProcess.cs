@@ -2,6 +2,7 @@ using FrimsLib.safe;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Odbc;
 using System.Linq;
 using System.Text;
 
@@ -9,6 +10,8 @@ namespace FrimsLib.model
 {
     public class MessageAddProcess
     {
+        private const string DeptSql = "SELECT Dept_ID FROM Brims.dbo.Department WHERE Dept_ID=? AND Cust_ID=?";
+
         public Result NewMessage(string token, string message)
         {
             long mMsg_Id = 0;
@@ -80,7 +83,7 @@ namespace FrimsLib.model
             }
             else
             {
-                if (count == 2)
+                if (count == (obj.Msg_From == obj.Msg_To ? 1 : 2))
                     mret = true;
                 else
                     errs.Add("The device info is not existing (From: " + obj.Msg_From + "; To: " + obj.Msg_To + ")");
@@ -134,7 +137,6 @@ namespace FrimsLib.model
 
         public Result NewMessages(string token, string deptId, string message)
         {
-            long mMsg_Id = 0;
             Result mRet = new Result();
             //Trans JSON data to class data
             MessageObject mMsgData = null;
@@ -156,21 +158,24 @@ namespace FrimsLib.model
             if (mRet.status != "OK") return mRet;
 
             List<string> mErrs = new List<string>();
-            AddMessages(deptId, mMsgData, mErrs);
+            List<long> mMsg_Ids = new List<long>();
+            AddMessages(mCustID, deptId, mMsgData, mErrs, mMsg_Ids);
 
             if (mErrs.Count > 0)
             {
                 mRet.status = "Error";
                 foreach (string err in mErrs) mRet.data.Add(err);
             }
-            mRet.data.Add(mMsg_Id.ToString() ?? "");
+            foreach (long mMsg_Id in mMsg_Ids) mRet.data.Add(mMsg_Id.ToString());
+            if (mMsg_Ids.Count == 0) mRet.data.Add("0");
             return mRet;
         }
 
-        private void AddMessages(string deptId, MessageObject obj, List<string> errs)
+        private void AddMessages(string custId, string deptId, MessageObject obj, List<string> errs, List<long> ids)
         {
             try
             {
+                if (!ValidDeptId(custId, deptId, obj, errs)) return;
                 //Get assetid by deptid
                 List<string> mmsgToList = new List<string>();
                 string mError = GetAssetIdList(deptId, obj, mmsgToList);
@@ -189,7 +194,7 @@ namespace FrimsLib.model
                         }
                         else
                         {
-                            errs.Add("Message was added into system for Asset ID " + mmsgToList[i] + ".");
+                            ids.Add(id);
                         }
                     }
                 }
@@ -230,6 +235,42 @@ namespace FrimsLib.model
             return mError;
         }
 
+        private bool ValidDeptId(string custId, string deptId, MessageObject obj, List<string> errs)
+        {
+            int mDeptCount, mFromCount = 0;
+            string mError = GetCustomerCount(DeptSql, deptId, custId, out mDeptCount);
+            if (mError == null)
+                mError = GetCustomerCount("SELECT Asset_ID FROM Brims.dbo.Asset AS A LEFT JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID WHERE Asset_ID=? AND Cust_ID=?", obj.Msg_From, custId, out mFromCount);
+            if (mError != null)
+                errs.Add("There is error during check the device info (From: " + obj.Msg_From + "; Dept: " + deptId + ")");
+            else if (mDeptCount == 0 || mFromCount == 0)
+                errs.Add("The device info is not existing (From: " + obj.Msg_From + "; Dept: " + deptId + ")");
+            return mError == null && mDeptCount > 0 && mFromCount > 0;
+        }
+
+        private string GetCustomerCount(string sql, string id, string custId, out int count)
+        {
+            count = 0;
+            try
+            {
+                using (OdbcConnection conn = new OdbcConnection(Utilities.FrimsConnectStr))
+                using (OdbcCommand command = new OdbcCommand(sql, conn))
+                {
+                    command.Parameters.AddWithValue("@Id", id ?? "");
+                    command.Parameters.AddWithValue("@Cust_ID", custId ?? "");
+                    conn.Open();
+                    DataTable dt = new DataTable();
+                    using (OdbcDataReader dr = command.ExecuteReader()) dt.Load(dr);
+                    count = dt.Rows.Count;
+                }
+            }
+            catch (Exception)
+            {
+                return "Database operation error";
+            }
+            return null;
+        }
+
         public Result GetList(string token, string deptId, string start, string end)
         {
             Result ret = new Result();
@@ -258,6 +299,20 @@ namespace FrimsLib.model
             ret = mtp.CheckToken(token, out mCustID);
             //Error's message is already set in Ret parameter
             if (ret.status != "OK") return ret;
+
+            int mDeptCount;
+            if (GetCustomerCount(DeptSql, deptId, mCustID, out mDeptCount) != null)
+            {
+                ret.status = "Error";
+                ret.data.Add("Database operation error for getting message");
+                return ret;
+            }
+            if (mDeptCount == 0)
+            {
+                ret.status = "EMPTY";
+                ret.data.Add("No data matching the selected condition");
+                return ret;
+            }
 
             string mSql = GetMessageSql(deptId, mstime, metime);
             ret = GetMessage(mSql);
@@ -303,10 +358,10 @@ namespace FrimsLib.model
             StringBuilder str = new StringBuilder(6);
             str.Append("SELECT Msg_From,Msg_To,OD_ID,Msg_Short,Msg_Info,Msg_Status,Msg_TimeStamp,Msg_SendTime,Read_time,orig_msg_id,Msg_Urgent ");
             str.Append("FROM Brims.dbo.Messages AS A ");
-            str.Append("LEFT JOIN Brims.dbo.Asset AS B ON B.Asset_ID=A.Msg_From OR B.Asset_ID=A.Msg_To ");
-            str.Append("WHERE B.Dept_ID='");
+            str.Append("WHERE EXISTS (SELECT Asset_ID FROM Brims.dbo.Asset AS B WHERE (B.Asset_ID=A.Msg_From OR B.Asset_ID=A.Msg_To) ");
+            str.Append("AND B.Dept_ID='");
             str.Append(SqlText(deptId));
-            str.Append("' AND A.Msg_TimeStamp>='");
+            str.Append("') AND A.Msg_TimeStamp>='");
             str.Append(start);
             str.Append("' AND A.Msg_TimeStamp<='");
             str.Append(end);

@@ -127,16 +127,16 @@ namespace FrimsLib.model
         }
 
         /// <summary>
-        /// Opens its own connection for each order. Steps: check that the unit exists, look for a
-        /// matching order from the last two hours, then either update it and replace its lines, or
-        /// insert it with its lines. id is set only on insert.
+        /// Opens its own connection for each order and closes it at the end. Steps: check that the
+        /// unit exists, look for a matching order from the last two hours, then either update it and
+        /// replace its lines, or insert it with its lines. id is set only on insert.
         /// </summary>
         private void AddOrrder(OrderObject obj, List<String> errs, out long id)
         {
             id = 0;
+            OdbcConnection conn = null;
             try
             {
-                OdbcConnection conn;
                 DbProcess db = new DbProcess();
                 string ss = db.OpenConnection("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", out conn);
                 if (ss == null)
@@ -163,6 +163,11 @@ namespace FrimsLib.model
                                 if (exId > 0)
                                 {
                                     obj.OD_ID = exId.ToString();
+                                    // Without an order time from the client (empty or the unset
+                                    // placeholder) the stored one is kept, so a later resend is
+                                    // still found as the same order.
+                                    if (String.IsNullOrEmpty(obj.OD_OrderTime) || obj.OD_OrderTime == DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss"))
+                                        obj.OD_OrderTime = dt.Rows[0]["OD_OrderTime"].ToString();
                                     string update = GetUpdateOrderSql(obj);
                                     ss = db.SetData(conn, update);
                                     if (ss != null)
@@ -177,12 +182,12 @@ namespace FrimsLib.model
                                         {
                                             OrderDtlProcess odp = new OrderDtlProcess();
                                             // The old lines are deleted before the new ones are
-                                            // inserted. If the delete fails, the inserts still
-                                            // run, so lines can end up duplicated.
+                                            // inserted. If the delete fails, no lines are inserted,
+                                            // so the old lines are not duplicated.
                                             ss = odp.DeletePro(conn, exId);
                                             if (ss != null)
                                                 errs.Add("Database operation error for adding order for update order (Order: " + obj.OD_OrderNo + "). DELETE Order Detail Error");
-
+                                            else
                                             foreach (var p in obj.ProdDtObjects)
                                             {
                                                 ss = odp.InsertPro(conn, p, exId);
@@ -230,8 +235,13 @@ namespace FrimsLib.model
             catch
             {
                 // Any exception, including a null obj or a fault from the database layer, is
-                // reported under this one message.
-                errs.Add("Invalid Appointment Data for order (Order: " + obj.OD_OrderNo + ")");
+                // reported under this one message (without an order number for a null obj).
+                errs.Add("Invalid Appointment Data for order (Order: " + (obj == null ? null : obj.OD_OrderNo) + ")");
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Dispose();
             }
         }
 
@@ -387,7 +397,7 @@ namespace FrimsLib.model
 
 
             // Stored in UTC, e.g. "2014-03-05 17:20:00". The duplicate check in GetExistOrderIdSql
-            // compares against local time minus two hours.
+            // compares against UTC time minus two hours.
             obj.OD_OrderTime = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
             obj.OD_UpdateTime = obj.OD_OrderTime;
             obj.OD_SendTime = obj.OD_OrderTime;
@@ -506,19 +516,19 @@ namespace FrimsLib.model
 
         /// <summary>
         /// An order counts as already present when order number, sequence, type, department and
-        /// unit all match and it was placed within the last two hours of local time.
+        /// unit all match and it was placed within the last two hours (UTC, as stored).
         /// </summary>
         private string GetExistOrderIdSql(OrderObject obj)
         {
-            DateTime validtime = DateTime.Now.AddHours(-2);
+            DateTime validtime = DateTime.Now.ToUniversalTime().AddHours(-2);
             StringBuilder isb = new StringBuilder();
-            isb.Append("select OD_ID from Brims.dbo.OrderDetail where OD_OrderNo='" + EscapeSql(obj.OD_OrderNo) + "' and OD_SeqId='" + EscapeSql(obj.OD_SeqId) + "' and OD_Type='" + EscapeSql(obj.OD_Type) + "' and OD_DepartId='" + EscapeSql(obj.OD_DepartId) + "' and OD_UnitId='" + EscapeSql(obj.OD_UnitId) + "' and OD_OrderTime>'" + validtime.ToString("yyyy-MM-dd HH:mm:ss") + "'");
+            isb.Append("select OD_ID,OD_OrderTime from Brims.dbo.OrderDetail where OD_OrderNo='" + EscapeSql(obj.OD_OrderNo) + "' and OD_SeqId='" + EscapeSql(obj.OD_SeqId) + "' and OD_Type='" + EscapeSql(obj.OD_Type) + "' and OD_DepartId='" + EscapeSql(obj.OD_DepartId) + "' and OD_UnitId='" + EscapeSql(obj.OD_UnitId) + "' and OD_OrderTime>'" + validtime.ToString("yyyy-MM-dd HH:mm:ss") + "'");
             return isb.ToString();
         }
 
         /// <summary>
         /// Sets almost every column. Date fields that are empty or cannot be parsed become
-        /// "1900-01-01 00:00:00". Update and send times use local time, while the insert uses UTC.
+        /// "1900-01-01 00:00:00". Update and send times use UTC, as the insert does.
         /// </summary>
         private string GetUpdateOrderSql(OrderObject obj)
         {
@@ -598,7 +608,7 @@ namespace FrimsLib.model
                 sb.Append("1900-01-01 00:00:00");
             }
 
-            string data = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string data = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
             sb.Append("', OD_UpdateTime='");
             sb.Append(data);
             sb.Append("', OD_SendTime='");

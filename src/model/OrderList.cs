@@ -537,6 +537,7 @@ namespace FrimsLib.model
                             {
                                 byte[] byteImg = System.IO.File.ReadAllBytes(dir1);
                                 string strImgBase = Convert.ToBase64String(byteImg);
+                                r = new Result();
                                 r.data.Add(strImgBase);
 
                                 // The early return ends the loop, so any later rows and
@@ -545,10 +546,9 @@ namespace FrimsLib.model
                             }
                             catch (Exception)
                             {
-                                // After a failed read of the first file, the status stays "Error"
-                                // and the message stays in data, yet OD_Pic_Dir2 is still tried. A
-                                // successful second read then returns the image after the error
-                                // message.
+                                // After a failed read of the first file, OD_Pic_Dir2 is still
+                                // tried. A successful second read returns the image alone, with
+                                // status OK.
                                 r.status = "Error";
                                 r.data.Add("Image File Error");
                             }
@@ -561,6 +561,7 @@ namespace FrimsLib.model
                             {
                                 byte[] byteImg = System.IO.File.ReadAllBytes(dir2);
                                 string strImgBase = Convert.ToBase64String(byteImg);
+                                r = new Result();
                                 r.data.Add(strImgBase);
 
                                 return r;

@@ -53,6 +53,7 @@ namespace FrimsLib.Tests
             long id = NewOrder("OMT9500A", "9500", 3, 4);
             Assert.Equal(2L, Db.Run(Db.Brims, "SELECT count(*) FROM ProdDtl WHERE OD_ID = ?", id));
 
+            Assert.Equal("OK: ", Text(sp.NewOrder(token, Order("OMT9500A", "9500", "Resent Co", 6))));
             Assert.Equal("OK: ", Text(sp.NewOrder(token, Order("OMT9500A", "9500", "Changed Co", 5))));
             Assert.Equal(id, Db.Run(Db.Brims, "SELECT OD_ID FROM OrderDetail WHERE OD_OrderNo = 'OMT9500A' AND OD_Company = 'Changed Co'"));
             Assert.Equal(1L, Db.Run(Db.Brims, "SELECT count(*) FROM OrderDetail WHERE OD_OrderNo = 'OMT9500A'"));
@@ -127,15 +128,27 @@ namespace FrimsLib.Tests
             Assert.Equal(9501L, Db.Run(Db.Brims, "SELECT Msg_To FROM Messages WHERE Msg_ID = ? AND Msg_From = 9500 AND Msg_Short = 'OMT one'", long.Parse(r.data.Single())));
             Assert.Equal("Error: The device info is not existing (From: 9500; To: 9504)|0", Text(sp.NewMessage(token, "{\"Msg_From\":\"9500\",\"Msg_To\":\"9504\"}")));
 
-            sp.NewMessages(token, "9500", "{\"Msg_From\":\"9500\",\"Msg_Short\":\"OMT all\"}");
+            Assert.Equal("OK", sp.NewMessages(token, "9500", "{\"Msg_From\":\"9500\",\"Msg_Short\":\"OMT all\"}").status);
             Assert.Equal("9500,9501", Db.Run(Db.Brims, "SELECT string_agg(Msg_To::text, ',' ORDER BY Msg_To) FROM Messages WHERE Msg_Short = 'OMT all' AND Msg_From = 9500"));
 
             string from = DateTime.Now.AddHours(-1).ToString("s"), to = DateTime.Now.AddHours(1).ToString("s");
             Result list = sp.GetMessageList(token, "9500", from, to);
             Assert.Equal("OK", list.status);
-            Assert.Contains(list.data, m => m.Contains("\"Msg_To\":\"9501\",\"OD_ID\":\"\",\"Msg_Short\":\"OMT one\",\"Msg_Info\":\"to 9501\""));
+            Assert.Single(list.data, m => m.Contains("\"Msg_To\":\"9501\",\"OD_ID\":\"\",\"Msg_Short\":\"OMT one\",\"Msg_Info\":\"to 9501\""));
             Assert.Contains(list.data, m => m.Contains("\"Msg_To\":\"9500\",\"OD_ID\":\"\",\"Msg_Short\":\"OMT all\""));
             Assert.Equal("Error: The Start is not correct date format data.", Text(sp.GetMessageList(token, "9500", "someday", to)));
+        }
+
+        [Fact]
+        public void MessagesOfAnotherCustomersDepartmentOrSenderAreRefused()
+        {
+            Db.Run(Db.Brims, "INSERT INTO Messages (Msg_From, Msg_To, Msg_Short, Msg_TimeStamp) VALUES (9504, 9504, 'OMT other', now())");
+            string from = DateTime.Now.AddHours(-1).ToString("s"), to = DateTime.Now.AddHours(1).ToString("s");
+            Assert.Equal("EMPTY: No data matching the selected condition", Text(sp.GetMessageList(token, "9502", from, to)));
+
+            Assert.Equal("Error: The device info is not existing (From: 9500; Dept: 9502)|0", Text(sp.NewMessages(token, "9502", "{\"Msg_From\":\"9500\"}")));
+            Assert.Equal("Error: The device info is not existing (From: 9504; Dept: 9500)|0", Text(sp.NewMessages(token, "9500", "{\"Msg_From\":\"9504\"}")));
+            Assert.Equal(1L, Db.Run(Db.Brims, "SELECT count(*) FROM Messages WHERE Msg_From = 9504 OR Msg_To = 9504"));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace FrimsLib.tsp
             double lat2 = q.Latitude * Math.PI / 180.0;
             double dLon = (q.Longitude - p.Longitude) * Math.PI / 180.0;
             double radius = 6.371e+06;
-            double dist = Math.Acos(Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(dLon)) * radius;
+            double dist = Math.Acos(Math.Max(-1, Math.Min(1, Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(dLon)))) * radius;
             return dist;
         }
 

@@ -38,6 +38,24 @@ namespace FrimsLib.Tests
             AssertRing(order.Skip(1).Select(i => (long)i));
         }
 
+        // Corners A, D, B, C of a box at latitudes 45.47 and 45.74, where a point's cosine sum rounds
+        // past 1, and a second stop at D; round the box from A is B, D, C or C, D, B.
+        static readonly Location[] Box = new[] { new[] { 45.47, -75 }, new[] { 45.74, -74.7 }, new[] { 45.47, -74.7 }, new[] { 45.74, -75 }, new[] { 45.74, -74.7 } }
+            .Select((c, i) => new Location(i, c[0], c[1])).ToArray();
+
+        static void AssertRoundTheBox(IEnumerable<int> order)
+        {
+            string corners = string.Concat(order.Where(i => i != 0).Select(i => "ADBCD"[i]));
+            Assert.Contains(corners, new[] { "BDDC", "CDDB", "BDC", "CDB" });
+        }
+
+        [Fact]
+        public void SolversGoRoundTheBoxWhenPointsShareAPlace()
+        {
+            AssertRoundTheBox(new TspSlow().Solution(Box.ToList(), 0));
+            AssertRoundTheBox(new SalesMan().solve(Box.Take(4).ToArray(), 1));
+        }
+
         [Fact]
         public void BestSolutionOrdersFindsTheRingOrderFromTheStart()
         {

@@ -93,7 +93,7 @@ namespace ValteVan.texchg
             SubmitItemUpdate = false;
             MemberUpdate = false;
             type = 2;
-            Constant.msg = Constant.OK;
+            string msg = Constant.OK;
             OdbcConnection conn = null;
             OdbcCommand cmd = null;
 
@@ -129,8 +129,8 @@ namespace ValteVan.texchg
                 if (!reader.HasRows)
                 {
                     reader.Close();
-                    Constant.msg = "The login data is not correct!";
-                    return Constant.msg;
+                    msg = "The login data is not correct!";
+                    return msg;
                 }
                 else
                 {
@@ -139,7 +139,7 @@ namespace ValteVan.texchg
                         int numCols = reader.FieldCount;
                         if (numCols == Constant.ZERO)
                         {
-                            Constant.msg = "The user is not existing.";
+                            msg = "The user is not existing.";
                             continue;
                         }
 
@@ -189,8 +189,8 @@ namespace ValteVan.texchg
                 if (!reader1.HasRows)
                 {
                     reader1.Close();
-                    Constant.msg = "The login data is not correct!";
-                    return Constant.msg;
+                    msg = "The login data is not correct!";
+                    return msg;
                 }
 
                 reader1.Read();
@@ -202,7 +202,7 @@ namespace ValteVan.texchg
             }
             catch (Exception ex)
             {
-                Constant.msg = ex.Message;
+                msg = ex.Message;
             }
             finally
             {
@@ -212,7 +212,7 @@ namespace ValteVan.texchg
                     cmd.Dispose();
             }
 
-            return Constant.msg;
+            return msg;
         }
 
         private static string EscapeSql(string value)
@@ -332,7 +332,7 @@ namespace ValteVan.texchg
 
         private string LogoutRecord(string assetId, string token, string tel, int flg)
         {
-            Constant.msg = Constant.OK;
+            string msg = Constant.OK;
             OdbcConnection conn = null;
             OdbcCommand cmd = null;
 
@@ -358,8 +358,8 @@ namespace ValteVan.texchg
                 if (!reader1.HasRows)
                 {
                     reader1.Close();
-                    Constant.msg = "The login data is not correct!";
-                    return Constant.msg;
+                    msg = "The login data is not correct!";
+                    return msg;
                 }
 
                 reader1.Read();
@@ -371,7 +371,7 @@ namespace ValteVan.texchg
             }
             catch (Exception ex)
             {
-                Constant.msg = ex.Message;
+                msg = ex.Message;
             }
             finally
             {
@@ -381,7 +381,7 @@ namespace ValteVan.texchg
                     cmd.Dispose();
             }
 
-            return Constant.msg;
+            return msg;
         }
 
         private string GetLogoutInsertSql(string assetId, string token, string tel, int flg)
@@ -440,7 +440,7 @@ namespace ValteVan.texchg
 
         public string GetListFromDB(string assetId, out string strPMList)
         {
-            Constant.msg = Constant.OK;
+            string msg = Constant.OK;
             OdbcConnection conn = null;
             OdbcCommand cmd = null;
             strPMList = "";
@@ -457,7 +457,7 @@ namespace ValteVan.texchg
                 if (!reader.HasRows)
                 {
                     reader.Close();
-                    return Constant.msg;
+                    return msg;
                 }
 
                 List<string> list = new List<string>();
@@ -494,7 +494,7 @@ namespace ValteVan.texchg
             }
             catch (Exception exp_1)
             {
-                Constant.msg = "Error: " + exp_1.Message;
+                msg = "Error: " + exp_1.Message;
             }
             finally
             {
@@ -504,7 +504,7 @@ namespace ValteVan.texchg
                     cmd.Dispose();
             }
 
-            return Constant.msg;
+            return msg;
         }
 
         private string GetSelectListSql(string assetId)
@@ -540,7 +540,7 @@ namespace ValteVan.texchg
 
         private string UpdateBpasRegDB(string assetId, string strReg)
         {
-            Constant.msg = Constant.OK;
+            string msg = Constant.OK;
             OdbcConnection conn = null;
             OdbcCommand cmd = null;
 
@@ -557,7 +557,7 @@ namespace ValteVan.texchg
             }
             catch (Exception exp_1)
             {
-                Constant.msg = "Error: " + exp_1.Message;
+                msg = "Error: " + exp_1.Message;
             }
             finally
             {
@@ -567,7 +567,7 @@ namespace ValteVan.texchg
                     cmd.Dispose();
             }
 
-            return Constant.msg;
+            return msg;
         }
 
         private string GetUpdateBpasRegSql(string assetId, string strReg)
@@ -593,7 +593,7 @@ namespace ValteVan.texchg
         #region "PUSH"
         public string UpdatePushRecord(string assetId)
         {
-            Constant.msg = Constant.OK;
+            string msg = Constant.OK;
             OdbcConnection conn = null;
             OdbcCommand cmd = null;
 
@@ -614,7 +614,7 @@ namespace ValteVan.texchg
             }
             catch (Exception exp_1)
             {
-                Constant.msg = exp_1.Message;
+                msg = exp_1.Message;
             }
             finally
             {
@@ -624,7 +624,7 @@ namespace ValteVan.texchg
                     cmd.Dispose();
             }
 
-            return Constant.msg;
+            return msg;
         }
 
         private string GetUpdatePushRecordSql(string assetId)
@@ -653,7 +653,7 @@ namespace ValteVan.texchg
 
         public string GetPushFlgDB(string assetId, out List<bool> list)
         {
-            Constant.msg = Constant.OK;
+            string msg = Constant.OK;
             OdbcConnection conn = null;
             OdbcCommand cmd = null;
             list = null;
@@ -670,7 +670,7 @@ namespace ValteVan.texchg
                 if (!reader.HasRows)
                 {
                     reader.Close();
-                    return Constant.msg;
+                    return msg;
                 }
 
                 list = new List<bool>();
@@ -695,7 +695,7 @@ namespace ValteVan.texchg
             }
             catch (Exception exp_1)
             {
-                Constant.msg = "Error: " + exp_1.Message;
+                msg = "Error: " + exp_1.Message;
             }
             finally
             {
@@ -705,7 +705,7 @@ namespace ValteVan.texchg
                     cmd.Dispose();
             }
 
-            return Constant.msg;
+            return msg;
         }
 
         private string GetPushFlgSql(string assetId)
@@ -751,7 +751,7 @@ namespace ValteVan.texchg
 
         private string CheckDbAuthority(string[] straIn)
         {
-            Constant.msg = Constant.OK;
+            string msg = Constant.OK;
             OdbcConnection conn = null;
             OdbcCommand cmd = null;
 
@@ -767,8 +767,8 @@ namespace ValteVan.texchg
                 if (!reader.HasRows)
                 {
                     reader.Close();
-                    Constant.msg = "You don't have the authority to open this function!";
-                    return Constant.msg;
+                    msg = "You don't have the authority to open this function!";
+                    return msg;
                 }
 
                 while (reader.Read())
@@ -776,8 +776,8 @@ namespace ValteVan.texchg
                     int numCols = reader.FieldCount;
                     if (numCols == Constant.ZERO)
                     {
-                        Constant.msg = "You don't have the authority to open this function!";
-                        return Constant.msg;
+                        msg = "You don't have the authority to open this function!";
+                        return msg;
                     }
 
                     bool TroubleShot = false;
@@ -786,14 +786,14 @@ namespace ValteVan.texchg
 
                     if (!TroubleShot)
                     {
-                        Constant.msg = "You don't have the authority to open this function!";
-                        return Constant.msg;
+                        msg = "You don't have the authority to open this function!";
+                        return msg;
                     }
                 }
             }
             catch (Exception exp_1)
             {
-                Constant.msg = exp_1.Message;
+                msg = exp_1.Message;
             }
             finally
             {
@@ -803,7 +803,7 @@ namespace ValteVan.texchg
                     cmd.Dispose();
             }
 
-            return Constant.msg;
+            return msg;
         }
 
         private string GetAuthoritySql(string user, string pswd, string pin)

@@ -43,7 +43,7 @@ namespace FrimsLib.tsp
             double lat2 = q.Latitude * Math.PI / 180;
             double deltaLon = (q.Longitude - p.Longitude) * Math.PI / 180;
             double R = 6.371e+6; // Earth’s radius (meters),
-            double distance = Math.Acos(Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(deltaLon)) * R;
+            double distance = Math.Acos(Math.Max(-1, Math.Min(1, Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(deltaLon)))) * R;
 
             return distance;
         }

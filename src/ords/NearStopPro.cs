@@ -65,6 +65,7 @@ namespace FrimsLib.ords
 
                         string jstr = Json.Serialize(ord);
                         ret.para=(jstr);
+                        break;
                     }
                 }
                 else
@@ -129,7 +130,7 @@ namespace FrimsLib.ords
             string sql = "SELECT A.Loc_Lat,A.Loc_Long,CONVERT(char(20), DATEADD(MILLISECOND, Loc_TimeZone + (DateDiff(MILLISECOND, GetUTCDate(), GetDate()) + 18000000), A.Loc_DateTime), 120) AS Local_TimeStamp FROM " +
                          "Brims.dbo.Location AS A, Brims.dbo.OrderDetail AS B WHERE " +
                          "B.OD_OrderNo='" + EscapeSql(order) + "' AND B.OD_UnitId='" + EscapeSql(unit) + "' AND A.Asset_ID=CAST(B.OD_UnitId AS bigint) AND ABS(A.Loc_Lat - B.OD_Stop_Lat)<0.03 AND ABS(A.Loc_Long - B.OD_Stop_Lon)<0.03 " +
-                         "AND A.Loc_DateTime>DATEADD(MINUTE,-10, B.OD_Arrived) AND A.Loc_DateTime<DATEADD(MINUTE,-10, B.OD_Departed) ORDER BY A.Loc_DateTime";
+                         "AND A.Loc_DateTime>DATEADD(MINUTE,-10, B.OD_Arrived) AND A.Loc_DateTime<DATEADD(MINUTE,10, B.OD_Departed) ORDER BY A.Loc_DateTime";
 
             return sql;
         }

@@ -79,7 +79,7 @@ namespace FrimsLib.ords
             bool mret = false;
             foreach (Order mOrder in orders)
             {
-                if (order.Lat > 0 && order.Lat == mOrder.Lat)
+                if (order.Lat > 0 && order.Lat == mOrder.Lat && order.Lon == mOrder.Lon)
                 {
                     mret = true;
                     return mret;
@@ -275,15 +275,18 @@ namespace FrimsLib.ords
         private string GetRouteFileName(string unit, string fname, ref string mError)
         {
             mError = null;
-            string mPath = GetRouteFullPath(unit);
+            string mPath = GetRouteFullPath(unit, fname);
             mError = Utilities.CheckPath(mPath);
             string mFileName = Path.Combine(mPath, fname);
             return mFileName;
         }
 
-        private string GetRouteFullPath(string unit)
+        private string GetRouteFullPath(string unit, string fname)
         {
-            DateTime dt = DateTime.Now;
+            // The folder is the day the file name carries (yyyyMMdd_HHmmss.txt), else today.
+            DateTime dt;
+            if (!DateTime.TryParseExact(Path.GetFileNameWithoutExtension(fname), "yyyyMMdd_HHmmss", null, System.Globalization.DateTimeStyles.None, out dt))
+                dt = DateTime.Now;
             string mBasePath = ROUTE_FILE_PATH;
             if (Directory.Exists("E:") == false)
             {

@@ -44,10 +44,10 @@ namespace FrimsLib.Tests
                 Assert.Equal(new[] { "Error", "Cannot use our apps" }, new[] { bad.status }.Concat(bad.data));
         }
 
-        // The server's route folder for today and the unit, made first as the real server has it.
-        static string RouteDir(string unit)
+        // The server's route folder for the day (today by default) and the unit, made first as the real server has it.
+        static string RouteDir(string unit, DateTime? day = null)
         {
-            DateTime now = DateTime.Now;
+            DateTime now = day ?? DateTime.Now;
             string dir = (Directory.Exists("E:") ? "E:" : "C:") + string.Format(@"\brimswebservice\server\route\{0}\{1}\{2}\{3}", now.Year, now.Month, now.Day, unit);
             Directory.CreateDirectory(dir);
             return dir;
@@ -98,6 +98,12 @@ namespace FrimsLib.Tests
             Assert.Equal(new long[] { 9610, 9611, 9612, 9613, 9614 }, r.data.Select(d => Json.Deserialize<Order>(d).ID));
 
             Assert.Equal(new[] { "Parameter Named Start is not correct." }, sp.GetBestPath(Code, "9601", "rj.txt", 5).data);
+            // A file the list wrote before midnight is found in its own day's folder.
+            DateTime yesterday = DateTime.Now.AddDays(-1);
+            string fname = yesterday.ToString("yyyyMMdd_HHmmss") + ".txt";
+            File.Copy(Path.Combine(dir, "rj.txt"), Path.Combine(RouteDir("9601", yesterday), fname), true);
+            Assert.Equal(r.data, sp.GetBestPath(Code, "9601", fname, 1).data);
+
             Result missing = sp.GetBestPath(Code, "9601", "none.txt", 0);
             Assert.Equal(new[] { "Error", "Miss route data file" }, new[] { missing.status }.Concat(missing.data));
         }
@@ -107,9 +113,10 @@ namespace FrimsLib.Tests
         {
             DateTime arrived = new DateTime(2024, 5, 3, 9, 0, 0);
             AddOrder("9601201", 1, 3, arrived.AddHours(-1), 45.42, arrived);
+            AddOrder("9601201", 1, 1, arrived.AddHours(-1), 45.5);
             Action<double, int> point = (lat, min) => Db.Run(Db.Brims,
                 "INSERT INTO Location (Asset_ID, Loc_Lat, Loc_Long, Loc_DateTime, Loc_TimeZone) VALUES (9601, ?, -75.691, ?, -14400000)", lat, arrived.AddMinutes(min));
-            point(45.425, 30); point(45.421, -5); point(45.5, 10); point(45.42, -20); point(45.42, 55);
+            point(45.425, 30); point(45.421, -5); point(45.5, 10); point(45.42, -20); point(45.42, 75);
 
             // Times are shown at the department's zone plus the server's offset from UTC.
             int offset = Convert.ToInt32(Db.Run(Db.Brims, "SELECT DateDiff(MILLISECOND, GetUTCDate(), GetDate())"));

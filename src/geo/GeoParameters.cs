@@ -62,9 +62,9 @@ namespace FrimsLib.geo
             String url;
             StringBuilder tmp = new StringBuilder(6);
             tmp.Append("http://maps.googleapis.com/maps/api/geocode/json?address=");
-            // A trailing space is trimmed and "+" becomes a space. The address is otherwise added
-            // to the URL without encoding, and Uri encodes it later.
-            tmp.Append(strAdd.TrimEnd().Replace("+", " "));
+            // A trailing space is trimmed and "+" becomes a space, then the address is encoded so
+            // that "&" or "#" in it stays part of the address.
+            tmp.Append(Uri.EscapeDataString(strAdd.TrimEnd().Replace("+", " ")));
             tmp.Append("&sensor=false&language=en-EN&client=gme-YOUR_CLIENT_ID");
             url = tmp.ToString();
             url = Sign(url);
@@ -125,6 +125,11 @@ namespace FrimsLib.geo
                         ret = System.Text.Encoding.UTF8.GetString(buffer);
                     }
                 }
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response != null)
+                    ex.Response.Close();
             }
             catch (Exception)
             {

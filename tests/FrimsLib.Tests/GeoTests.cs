@@ -34,12 +34,15 @@ namespace FrimsLib.Tests
         [Fact]
         public void GeoCodeUrlIsSignedOverPathAndQuery()
         {
-            string url = new GeoCode().GetGeoCodeUrl("1 Main St+Ottawa ");
+            foreach (string[] c in new[] { new[] { "1 Main St+Ottawa ", "1%20Main%20St%20Ottawa" }, new[] { "12 Bank & Queen St #4", "12%20Bank%20%26%20Queen%20St%20%234" } })
+            {
+                string url = new GeoCode().GetGeoCodeUrl(c[0]);
 
-            string pathAndQuery = "/maps/api/geocode/json?address=1%20Main%20St%20Ottawa&sensor=false&language=en-EN&client=gme-YOUR_CLIENT_ID";
-            byte[] hash = new HMACSHA1(Convert.FromBase64String("YOUR/URL/SIGNING/KEY")).ComputeHash(Encoding.ASCII.GetBytes(pathAndQuery));
-            string signature = Convert.ToBase64String(hash).Replace("+", "-").Replace("/", "_");
-            Assert.Equal("http://maps.googleapis.com" + pathAndQuery + "&signature=" + signature, url);
+                string pathAndQuery = "/maps/api/geocode/json?address=" + c[1] + "&sensor=false&language=en-EN&client=gme-YOUR_CLIENT_ID";
+                byte[] hash = new HMACSHA1(Convert.FromBase64String("YOUR/URL/SIGNING/KEY")).ComputeHash(Encoding.ASCII.GetBytes(pathAndQuery));
+                string signature = Convert.ToBase64String(hash).Replace("+", "-").Replace("/", "_");
+                Assert.Equal("http://maps.googleapis.com" + pathAndQuery + "&signature=" + signature, url);
+            }
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace FrimsLib.tsp
                 double dist = Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2))
                     + Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2))
                     * Math.Cos(deg2rad(theta));
-                dist = Math.Acos(dist);
+                dist = Math.Acos(Math.Max(-1, Math.Min(1, dist)));
                 dist = rad2deg(dist);
                 // Degrees of arc times 60 gives nautical miles, times 1.1515 gives statute miles.
                 // Example: 1 degree is 69.09 miles, or 111.19 km.

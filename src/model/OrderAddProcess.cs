@@ -25,6 +25,8 @@ namespace FrimsLib.model
             try
             {
                 list = Json.GetList<OrderObject>(orders);
+                if (list == null)
+                    throw new FormatException();
             }
             catch (Exception)
             {

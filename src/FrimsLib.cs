@@ -15,7 +15,11 @@ namespace FrimsLib
         public const string DOUBLE_DASHED_LINE = "=========================================================================================";
         public static string GetLogFullPath()
         {
-            DateTime dt_now = DateTime.Now;
+            return GetLogFullPath(DateTime.Now);
+        }
+
+        private static string GetLogFullPath(DateTime dt_now)
+        {
             string mMainPath = Utilities.GetLogPath();
             // The month and day are not zero-padded, so 3 May gives "...\log\2024\5\3".
             // QuickCheckSubPath uses the same layout.
@@ -29,7 +33,7 @@ namespace FrimsLib
             // mError is null on success, otherwise the first folder that could not be created. The
             // file name is still returned either way.
             mError = null;
-            string fullpath = Utilities.GetLogPath() + "\\" + dt_now.Year.ToString() + "\\" + dt_now.Month.ToString() + "\\" + dt_now.Day.ToString();
+            string fullpath = GetLogFullPath(dt_now);
             mError = Utilities.CheckPath(fullpath);
             // One file per minute, named for example "20240503_1407_log.txt". The folder and the
             // file name take their date from the same reading of DateTime.Now.

@@ -378,7 +378,7 @@ namespace FrimsLib.cube
         /// Values bind by position to the ? markers, so their order must match the column order in
         /// the SQL. Null becomes an empty string.
         /// </summary>
-        private static string DbCubePro(OdbcConnection conn, string sql, params string[] values)
+        private static string DbProWithValues(OdbcConnection conn, string sql, params string[] values)
         {
             string errMsg = null;
             OdbcCommand command = null;
@@ -407,14 +407,14 @@ namespace FrimsLib.cube
             string sql = "INSERT INTO PRODCTLIBR.CUBE01 (PROBILL01,GUID01,LENGTH01,WIDTH01,HEIGHT01,TERMINAL01,OPERATOR01,DATE01,TIME01,PIECES01,PHONE01,USER01) VALUES (?,?,?,?,?,?,?,?,?,?,?,?)";
             // Twelve values for twelve columns; phone is passed in separately, not taken from the
             // object.
-            return DbCubePro(conn, sql, cubeObj.ProNo, cubeObj.Guid, cubeObj.Length, cubeObj.Width, cubeObj.Height, cubeObj.TrmNo, cubeObj.Operator, cubeObj.Date, cubeObj.Time, cubeObj.Piece, phone, cubeObj.User);
+            return DbProWithValues(conn, sql, cubeObj.ProNo, cubeObj.Guid, cubeObj.Length, cubeObj.Width, cubeObj.Height, cubeObj.TrmNo, cubeObj.Operator, cubeObj.Date, cubeObj.Time, cubeObj.Piece, phone, cubeObj.User);
         }
 
         private static string DbUpdateCube(OdbcConnection conn, CubeObject cubeObj, string phone)
         {
             string sql = "UPDATE PRODCTLIBR.CUBE01 SET PROBILL01=?,LENGTH01=?,WIDTH01=?,HEIGHT01=?,TERMINAL01=?,OPERATOR01=?,DATE01=?,TIME01=?,PIECES01=?,PHONE01=?,USER01=? WHERE GUID01=?";
             // GUID comes last here because it fills the WHERE marker after the eleven SET columns.
-            return DbCubePro(conn, sql, cubeObj.ProNo, cubeObj.Length, cubeObj.Width, cubeObj.Height, cubeObj.TrmNo, cubeObj.Operator, cubeObj.Date, cubeObj.Time, cubeObj.Piece, phone, cubeObj.User, cubeObj.Guid);
+            return DbProWithValues(conn, sql, cubeObj.ProNo, cubeObj.Length, cubeObj.Width, cubeObj.Height, cubeObj.TrmNo, cubeObj.Operator, cubeObj.Date, cubeObj.Time, cubeObj.Piece, phone, cubeObj.User, cubeObj.Guid);
         }
 
         private static string EscapeSql(string value)
@@ -463,8 +463,7 @@ namespace FrimsLib.cube
             string addDate = dt.ToString("yyyyMMdd");
             string addTime = dt.ToString("HHmm");
 
-            string querys = as_sql;
-            querys = querys.Replace("'", "''");
+            string querys = as_sql.Replace("'", "''");
 
             string sql = "INSERT INTO MinovioMobile.dbo.SaveCubeData (Querys, AddDate, AddTime) VALUES ('" + querys + "','" + addDate + "','" + addTime + "')";
             return sql;

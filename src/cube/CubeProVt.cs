@@ -375,7 +375,7 @@ namespace FrimsLib.cube
             string nowDate = dt.ToString("yyyyMMdd");
             string nowTime = dt.ToString("HHmm");
 
-            string ls_sql = as_sql; ls_sql = ls_sql.Replace("'", "''");
+            string ls_sql = as_sql.Replace("'", "''");
             string retSql = "INSERT INTO MinovioMobile.dbo.SaveCubeData (Querys, AddDate, AddTime) VALUES ('" + ls_sql + "','" + nowDate + "','" + nowTime + "')";
             return retSql;
         }

@@ -32,15 +32,13 @@ namespace FrimsLib.cube
                     bUserInfo.Asset_ID = dr["Asset_ID"].ToString();
                     bUserInfo.Dept_ID = dr["Dept_ID"].ToString();
                     bUserInfo.Cust_ID = dr["Cust_ID"].ToString();
-                    // An empty trim set makes TrimEnd strip trailing whitespace, such as padding
-                    // from fixed-width char columns.
-                    bUserInfo.Asset_AppName = dr["Asset_AppName"].ToString().TrimEnd(new char[] { });
-                    bUserInfo.Asset_Phone = dr["Asset_Phone"].ToString().TrimEnd(new char[] { });
+                    bUserInfo.Asset_AppName = dr["Asset_AppName"].ToString().TrimEnd();
+                    bUserInfo.Asset_Phone = dr["Asset_Phone"].ToString().TrimEnd();
                     try
                     {
                         // A missing customer gives a DBNull value, which leaves Conn_String unset.
                         if (dr["Cust_As_Cstr"] != DBNull.Value)
-                            bUserInfo.Conn_String = dr["Cust_As_Cstr"].ToString().TrimEnd(new char[] { });
+                            bUserInfo.Conn_String = dr["Cust_As_Cstr"].ToString().TrimEnd();
                     }
                     catch (Exception ex)
                     {
@@ -54,7 +52,6 @@ namespace FrimsLib.cube
         //Get Asset Info by cellno
         public string GetUserInfo(string cellno, out DataTable dt)
         {
-            string strErr = null;
             dt = null;
 
             string subCellNo = cellno;
@@ -71,11 +68,10 @@ namespace FrimsLib.cube
             string strSql = "SELECT A.Asset_ID, A.Dept_ID, B.Cust_ID, A.Asset_AppName, A.Asset_Phone, C.Cust_As_Cstr FROM Brims.dbo.Asset AS A LEFT JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID LEFT JOIN Brims.dbo.Customer AS C ON C.Cust_ID=B.Cust_ID WHERE A.Asset_Phone=? OR A.Asset_Phone=?";
             OdbcParameter[] parameters = new OdbcParameter[]
             {
-                new OdbcParameter("@SubCellNo", (object)subCellNo),
-                new OdbcParameter("@FullCellNo", (object)fullCellNo)
+                new OdbcParameter("@SubCellNo", subCellNo),
+                new OdbcParameter("@FullCellNo", fullCellNo)
             };
-            strErr = GetData(db_frims, strSql, parameters, out dt);
-            return strErr;
+            return GetData(db_frims, strSql, parameters, out dt);
         }
 
         #region Get And Set Data
@@ -137,7 +133,7 @@ namespace FrimsLib.cube
 
             // Status is always written as '0'; the remaining nine markers bind in the order the
             // parameters are added below.
-            string safestr = "INSERT INTO Brims.dbo.OrdScanProCube (OSPC_ProNo, OSPC_Guid, OSPC_Piece, OSPC_Length, OSPC_Width, OSPC_Height, OSPC_TrmNo, OSPC_Status, OSPC_Date, OSPC_Time) VALUES (?,?,?,?,?,?,?,'0',?,?)";
+            string sql = "INSERT INTO Brims.dbo.OrdScanProCube (OSPC_ProNo, OSPC_Guid, OSPC_Piece, OSPC_Length, OSPC_Width, OSPC_Height, OSPC_TrmNo, OSPC_Status, OSPC_Date, OSPC_Time) VALUES (?,?,?,?,?,?,?,'0',?,?)";
 
             using (OdbcConnection conn = new OdbcConnection(db_frims))
             {
@@ -148,7 +144,7 @@ namespace FrimsLib.cube
                 OdbcCommand cmd = null;
                 try
                 {
-                    cmd = new OdbcCommand(safestr, conn);
+                    cmd = new OdbcCommand(sql, conn);
                     // Names are ignored by ODBC; each AddWithValue call must stay in column order.
                     cmd.Parameters.AddWithValue("@ProNo", Text(cubeObj.ProNo));
                     cmd.Parameters.AddWithValue("@Guid", Text(cubeObj.Guid));

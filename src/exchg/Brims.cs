@@ -66,9 +66,9 @@ namespace FrimsLib.exchg
         public Result eGetAssetList(string str1, int num)
         {
             DBAsset asList = new DBAsset();
-            string asGuid;
-            string strRet = asList.GetList(str1, num, out asGuid);
-            return GetLastResult(strRet, asGuid);
+            string data;
+            string strRet = asList.GetList(str1, num, out data);
+            return GetLastResult(strRet, data);
         }
         //8.
         public Result eGetMessages(string str1, int num)
@@ -303,8 +303,8 @@ namespace FrimsLib.exchg
         // UploadAppInfo(30):
         public Result UploadAppInfo(string str1, int num, string str2)
         {
-            AppInfo objLogs = new AppInfo();
-            string strRet = objLogs.Upload(str1, num, str2);
+            AppInfo objAppInfo = new AppInfo();
+            string strRet = objAppInfo.Upload(str1, num, str2);
             return GetLastResult(strRet);
         }
     }

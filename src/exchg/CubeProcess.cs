@@ -105,7 +105,6 @@ namespace FrimsLib.exchg
         #region SubmitCubeInfoList
         public Result SubmitCubeInfoList(string CellNo, string data)
         {
-            string strRet = null;
             Result result;
 
             if (string.IsNullOrEmpty(data))
@@ -151,7 +150,6 @@ namespace FrimsLib.exchg
         #region DeleteCubeInfoList
         public Result DeleteCubeInfoList(string CellNo, string data)
         {
-            string strRet = null;
             Result result;
 
             if (string.IsNullOrEmpty(data))

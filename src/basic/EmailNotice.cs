@@ -5,7 +5,7 @@ namespace FrimsLib.basic
 {
     internal class EmailNotice
     {
-        private const string URL = "mx2.corp.example";    //server
+        private const string SMTP_HOST = "mx2.corp.example";    //server
         private const string FAX = "@rcfax.com";                //fax
 
         private const string FROM = "dtis@transport.example";
@@ -24,7 +24,7 @@ namespace FrimsLib.basic
                 msg.To.Add(new MailAddress("support@itsolutions.example"));
                 msg.Subject = "FRIMS Wcf Error (AssetId: " + assetId + ")";
                 msg.Body = strBody + "\n";
-                using (SmtpClient smtp = new SmtpClient(URL))
+                using (SmtpClient smtp = new SmtpClient(SMTP_HOST))
                     smtp.Send(msg);
                 // Pauses the calling thread 200 ms after each send, which slows back-to-back
                 // notices.

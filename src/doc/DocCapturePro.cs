@@ -95,17 +95,17 @@ namespace FrimsLib.doc
         public string GetDocumentCapturePath()
         {
             string strRet = "OK";
-            string mPath = "E:";
+            string drive = "E:";
             string webservicePath = null;
             string brimsPath = null;
             string dcPath = null;
             try
             {
-                if (!Directory.Exists(mPath))
-                    mPath = "C:";
+                if (!Directory.Exists(drive))
+                    drive = "C:";
                 if (webservicePath == null)
                 {
-                    webservicePath = mPath + "\\brimswebservice";                    
+                    webservicePath = drive + "\\brimswebservice";                    
                     CheckPath(webservicePath);
                 }
                 if (brimsPath == null)

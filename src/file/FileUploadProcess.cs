@@ -65,7 +65,6 @@ namespace FrimsLib.file
                 intIdx += headLength;
 
                 string json = System.Text.Encoding.Default.GetString(headData);
-                string strFn = null;
 
                 FileHead head = null;
 
@@ -160,9 +159,8 @@ namespace FrimsLib.file
             {
                 intVal = BitConverter.ToInt32(numByte, 0);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string xxx = e.Message;
             }
             return intVal;
         }
@@ -198,7 +196,7 @@ namespace FrimsLib.file
 
                 head = Json.Deserialize<FileHead>(json);
 
-                string decValues = Encode.Decryption(256, head.Code);
+                string decValues = Encode.Decryption(Encode.KEY256, head.Code);
                 string strVal = decValues;
                 string strSum = decValues;
 

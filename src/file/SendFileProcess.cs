@@ -55,7 +55,6 @@ namespace FrimsLib.file
             string strPath = GetTargetPath(parameters);
 
             DateTime fpNow = DateTime.Now;
-            string subId = fpNow.ToFileTimeUtc().ToString();
 
             strPath = Utilities.QuickCheckSubPath(strPath, fpNow);
 
@@ -98,7 +97,7 @@ namespace FrimsLib.file
         {
             string strErr = null;
 
-            string decValues = Encode.Decryption(256, parameters.Code);
+            string decValues = Encode.Decryption(Encode.KEY256, parameters.Code);
             parameters.Tel = decValues;
 
             string strSum = decValues;
@@ -160,12 +159,10 @@ namespace FrimsLib.file
 
                 fs = new System.IO.FileStream(fullname, System.IO.FileMode.Create);
                 byte[] btBytes = new byte[1024];
-                int i = 0;
                 int bytesRead;
                 while ((bytesRead = stream.Read(btBytes, 0, 1024)) > 0)
                 {
                     fs.Write(btBytes, 0, bytesRead);
-                    i += bytesRead;
 
                 }
                

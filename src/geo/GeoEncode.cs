@@ -18,22 +18,18 @@ namespace FrimsLib.geo
     {
         public String SimpleEncode(String code)
         {
-            String ret = "";
             String tmp = code;
             // Only the last 8 characters are encoded, e.g. "1234567890" becomes "34567890".
             if (tmp.Length > 8)
                 tmp = tmp.Substring(tmp.Length - 8, 8);
             Key k = new Key();
-            ret = k.Encryption(64, tmp);
-            return ret;
+            return k.Encryption(Encode.KEY64, tmp);
         }
 
         public static String SimpleDecode(String code)
         {
-            String ret = "";
             Key k = new Key();
-            ret = k.Decryption(64, code);
-            return ret;
+            return k.Decryption(Encode.KEY64, code);
         }
 
         /// <summary>
@@ -42,12 +38,10 @@ namespace FrimsLib.geo
         /// </summary>
         public String GetEncodePro(String code)
         {
-            String ret = "";
             String rand = GetLessTenNumsString(6);
             string tmp = code + "," + rand + GetSum(rand).ToString();
             Key k = new Key();
-            ret = k.Encryption(256, tmp);
-            return ret;
+            return k.Encryption(Encode.KEY256, tmp);
         }
 
         public String GetLessTenNumsString(int count)
@@ -103,7 +97,7 @@ namespace FrimsLib.geo
             String ret = "";
             
             Key k = new Key();
-            String tmp = k.Decryption(256, code);
+            String tmp = k.Decryption(Encode.KEY256, code);
             String[] strs = tmp.Split(',');
             if (strs.Length > 1)
             {

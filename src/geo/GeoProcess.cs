@@ -187,8 +187,8 @@ namespace FrimsLib.geo
             String unitSql = "SELECT Asset_ID FROM Brims.dbo.Asset WHERE Dept_ID='" + (depId ?? "").Replace("'", "''") + "'";
             DataTable dt;
             DbProcess db = new DbProcess();
-            String ss = db.GetData(Constant.Conn("brims"), unitSql, out dt);
-            if (ss != null)
+            String err = db.GetData(Constant.Conn("brims"), unitSql, out dt);
+            if (err != null)
             {
                 ret.status = "Error";
                 ret.data.Add("Database operation error for getting unit");

@@ -7,9 +7,9 @@ namespace FrimsLib.ords
     {
         public Result GetNearStopInfo(string code, string order, string unit)
         {
-            string err = null;
+            string depId = null;
             
-            Result rslt = DBParameters.CheckCode(code, out err);
+            Result rslt = DBParameters.CheckCode(code, out depId);
 
             if (rslt.status == "OK")
             {

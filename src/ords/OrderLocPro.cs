@@ -150,16 +150,16 @@ namespace FrimsLib.ords
             }
 
             //insert Sqe
-            int seqence = 1;
+            int sequence = 1;
             foreach (Order order in path_orders)
             {
                 RouteSqeObject rsObject = new RouteSqeObject();
                 rsObject.RM_ID = rmObject.RM_ID;
                 rsObject.OD_ID = order.ID;
-                rsObject.RS_Sqe = seqence;
+                rsObject.RS_Sqe = sequence;
                 rsObject.RS_UpdateTime = mDt;
                 mError = AddRouteSqe(rsObject);
-                seqence++;
+                sequence++;
                 if (mError != null)
                 {
                     ret.status = "Error";
@@ -205,7 +205,7 @@ namespace FrimsLib.ords
         public string AddRouteSqe(RouteSqeObject obj)
         {
             string mError = null;
-            string mSql = GetAddRouteMngSql(obj);
+            string mSql = GetAddRouteSqeSql(obj);
             DbProcess mdb = new DbProcess();
             long mID = 0;
             mError = mdb.SetData(Utilities.FrimsConnectStr, mSql, out mID);
@@ -215,7 +215,7 @@ namespace FrimsLib.ords
             return mError;
         }
 
-        private string GetAddRouteMngSql(RouteSqeObject obj)
+        private string GetAddRouteSqeSql(RouteSqeObject obj)
         {
             StringBuilder str = new StringBuilder(16);
             str.Append("INSERT INTO Brims.dbo.RouteSqe (RM_ID, OD_ID, RS_Sqe, RS_UpdateTime) OUTPUT INSERTED.RS_ID VALUES(");

@@ -14,9 +14,9 @@ namespace FrimsLib.model
             Result ret = new Result();
 
             //Check Token Session
-            string mUserID;
+            string mCustID;
             TokenProcess mtp = new TokenProcess();
-            ret = mtp.CheckToken(token, out mUserID);
+            ret = mtp.CheckToken(token, out mCustID);
             //Error's message is already set in Ret parameter
             if (ret.status != "OK") return ret;
 
@@ -31,9 +31,9 @@ namespace FrimsLib.model
             Result ret = new Result();
 
             //Check Token Session
-            string mUserID;
+            string mCustID;
             TokenProcess mtp = new TokenProcess();
-            ret = mtp.CheckToken(token, out mUserID);
+            ret = mtp.CheckToken(token, out mCustID);
             //Error's message is already set in Ret parameter
             if (ret.status != "OK") return ret;
 
@@ -48,9 +48,9 @@ namespace FrimsLib.model
             Result ret = new Result();
 
             //Check Token Session
-            string mUserID;
+            string mCustID;
             TokenProcess mtp = new TokenProcess();
-            ret = mtp.CheckToken(token, out mUserID);
+            ret = mtp.CheckToken(token, out mCustID);
             //Error's message is already set in Ret parameter
             if (ret.status != "OK") return ret;
 
@@ -87,9 +87,9 @@ namespace FrimsLib.model
                             try
                             {
                                 byte[] bytes = File.ReadAllBytes(fileName);
-                                string rex = Convert.ToBase64String(bytes);
+                                string base64 = Convert.ToBase64String(bytes);
                                 ret = new Result();
-                                ret.data.Add(rex);
+                                ret.data.Add(base64);
                                 return ret;
                             }
                             catch (Exception)

@@ -43,7 +43,7 @@ namespace FrimsLib.model
                 mRet.status = "Error";
                 foreach (string err in mErrs) mRet.data.Add(err);
             }
-            mRet.data.Add(mMsg_Id.ToString() ?? "");
+            mRet.data.Add(mMsg_Id.ToString());
             return mRet;
         }
 

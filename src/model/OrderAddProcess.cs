@@ -49,7 +49,7 @@ namespace FrimsLib.model
             List<string> errs = new List<string>();
             // Each order is processed on its own. One failing order does not stop the rest, so the
             // reply can hold error messages and new ids together.
-            AddOrrderList(list, errs, ids);
+            AddOrderList(list, errs, ids);
             if (errs.Count > 0)
             {
                 ret.status = "Error";
@@ -97,8 +97,8 @@ namespace FrimsLib.model
             }
 
             List<string> errs = new List<string>();
-            long id = new long();
-            AddOrrder(obj, errs, out id);
+            long id;
+            AddOrder(obj, errs, out id);
             if (errs.Count > 0)
             {
                 ret.status = "Error";
@@ -117,12 +117,12 @@ namespace FrimsLib.model
         /// <summary>
         /// Every error from every order goes into the shared errs list, in input order.
         /// </summary>
-        private void AddOrrderList(List<OrderObject> list, List<String> errs, List<long> ids)
+        private void AddOrderList(List<OrderObject> list, List<String> errs, List<long> ids)
         {
             foreach (OrderObject obj in list)
             {
                 long id;
-                AddOrrder(obj, errs, out id);
+                AddOrder(obj, errs, out id);
                 if (id > 0)
                     ids.Add(id);
             }
@@ -133,26 +133,26 @@ namespace FrimsLib.model
         /// unit exists, look for a matching order from the last two hours, then either update it and
         /// replace its lines, or insert it with its lines. id is set only on insert.
         /// </summary>
-        private void AddOrrder(OrderObject obj, List<String> errs, out long id)
+        private void AddOrder(OrderObject obj, List<String> errs, out long id)
         {
             id = 0;
             OdbcConnection conn = null;
             try
             {
                 DbProcess db = new DbProcess();
-                string ss = db.OpenConnection(Constant.Conn("brims"), out conn);
-                if (ss == null)
+                string err = db.OpenConnection(Constant.Conn("brims"), out conn);
+                if (err == null)
                 {
-                    bool replyQ;
+                    bool unitValid;
                     // If the unit is not found, nothing is written, and ValidUnitId has already
                     // added the reason to errs.
-                    replyQ = ValidUnitId(conn, obj, errs);
-                    if (replyQ)
+                    unitValid = ValidUnitId(conn, obj, errs);
+                    if (unitValid)
                     {
                         DataTable dt;
                         string existOrderIdSql = GetExistOrderIdSql(obj);
-                        ss = db.GetData(conn, existOrderIdSql, out dt);
-                        if (ss != null)
+                        err = db.GetData(conn, existOrderIdSql, out dt);
+                        if (err != null)
                         {
                             errs.Add("Database operation error for adding order for check order existing (Order: " + obj.OD_OrderNo + ")");
                         }
@@ -171,8 +171,8 @@ namespace FrimsLib.model
                                     if (String.IsNullOrEmpty(obj.OD_OrderTime) || obj.OD_OrderTime == DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss"))
                                         obj.OD_OrderTime = dt.Rows[0]["OD_OrderTime"].ToString();
                                     string update = GetUpdateOrderSql(obj);
-                                    ss = db.SetData(conn, update);
-                                    if (ss != null)
+                                    err = db.SetData(conn, update);
+                                    if (err != null)
                                     {
                                         errs.Add("Database operation error for adding order for update order (Order: " + obj.OD_OrderNo + ")");
                                     }
@@ -186,14 +186,14 @@ namespace FrimsLib.model
                                             // The old lines are deleted before the new ones are
                                             // inserted. If the delete fails, no lines are inserted,
                                             // so the old lines are not duplicated.
-                                            ss = odp.DeletePro(conn, exId);
-                                            if (ss != null)
+                                            err = odp.DeletePro(conn, exId);
+                                            if (err != null)
                                                 errs.Add("Database operation error for adding order for update order (Order: " + obj.OD_OrderNo + "). DELETE Order Detail Error");
                                             else
                                             foreach (var p in obj.ProdDtObjects)
                                             {
-                                                ss = odp.InsertPro(conn, p, exId);
-                                                if (ss != null)
+                                                err = odp.InsertPro(conn, p, exId);
+                                                if (err != null)
                                                     errs.Add("Database operation error for adding order for update order (Order: " + obj.OD_OrderNo + "). INSERT Order Detail Error");
                                             }
 
@@ -203,11 +203,11 @@ namespace FrimsLib.model
                             }
                             else
                             {
-                                string Insert = GetInsertSql(obj);
-                                ss = db.SetData(conn, Insert, out id);
+                                string insertSql = GetInsertSql(obj);
+                                err = db.SetData(conn, insertSql, out id);
                                 // An id of 0 counts as failure even if SetData reports no error.
                                 // Without the OUTPUT clause, no id would come back.
-                                if (ss != null || id == 0)
+                                if (err != null || id == 0)
                                 {
                                     errs.Add("Database operation error for adding order for add order (Order: " + obj.OD_OrderNo + ")");
                                 }
@@ -218,8 +218,8 @@ namespace FrimsLib.model
                                         OrderDtlProcess odp = new OrderDtlProcess();
                                         foreach (var p in obj.ProdDtObjects)
                                         {
-                                            ss = odp.InsertPro(conn, p, id);
-                                            if (ss != null)
+                                            err = odp.InsertPro(conn, p, id);
+                                            if (err != null)
                                                 errs.Add("Database operation error for adding order for update order (Order: " + obj.OD_OrderNo + "). INSERT Order Detail Error");
                                         }
                                     }
@@ -257,8 +257,8 @@ namespace FrimsLib.model
             string unitsql = "SELECT Asset_ID FROM Brims.dbo.Asset WHERE Asset_ID='" + EscapeSql(obj.OD_UnitId) + "'";
             DbProcess db = new DbProcess();
             int count;
-            string ss = db.GetCount(conn, unitsql, out count);
-            if (ss != null)
+            string err = db.GetCount(conn, unitsql, out count);
+            if (err != null)
             {
                 errs.Add("There is error during check the device info (Order: " + obj.OD_OrderNo + ")");
             }
@@ -610,11 +610,11 @@ namespace FrimsLib.model
                 sb.Append("1900-01-01 00:00:00");
             }
 
-            string data = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
+            string now = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
             sb.Append("', OD_UpdateTime='");
-            sb.Append(data);
+            sb.Append(now);
             sb.Append("', OD_SendTime='");
-            sb.Append(data);
+            sb.Append(now);
 
             sb.Append("', OD_Stop_Note='");
             sb.Append(EscapeSql(obj.OD_Stop_Note));
@@ -717,7 +717,7 @@ namespace FrimsLib.model
             sb.Append("', OD_Resource='");
             sb.Append(ChangeData(obj.OD_Resource));
 
-            // The WHERE takes the OD_ID of the order AddOrrder found, so only that row is changed.
+            // The WHERE takes the OD_ID of the order AddOrder found, so only that row is changed.
             sb.Append("' where OD_ID='");
             sb.Append(EscapeSql(obj.OD_ID));
             sb.Append("'");

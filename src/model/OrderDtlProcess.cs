@@ -16,8 +16,8 @@ namespace FrimsLib.model
                 string intDate = svcTime.ToString("yyyyMMdd");
                 string intTime = svcTime.ToString("HHmmss");
 
-                string delCommnad = "DELETE Brims.dbo.ProdDtl WHERE OD_ID=?";
-                myCommand = new OdbcCommand(delCommnad, conn);
+                string deleteSql = "DELETE Brims.dbo.ProdDtl WHERE OD_ID=?";
+                myCommand = new OdbcCommand(deleteSql, conn);
                 myCommand.Parameters.Add("@OD_ID", OdbcType.BigInt).Value = ordId;
                 myCommand.ExecuteNonQuery();
             }

@@ -947,20 +947,13 @@ namespace FrimsLib.model
             // for a null column.
             DateTime min = DateTime.MinValue;
             this.OD_OrderTime = min.ToString("yyyy-MM-dd HH:mm:ss");
-            min = DateTime.MinValue;
             this.OD_Appt = min.ToString("yyyy-MM-dd HH:mm:ss");
-            min = DateTime.MinValue;
             this.OD_UpdateTime = min.ToString("yyyy-MM-dd HH:mm:ss");
-            min = DateTime.MinValue;
             this.OD_SendTime = min.ToString("yyyy-MM-dd HH:mm:ss");
             this.OD_Stop_Note = "";
-            min = DateTime.MinValue;
             this.OD_Ready_At = min.ToString("yyyy-MM-dd HH:mm:ss");
-            min = DateTime.MinValue;
             this.OD_Arrived = min.ToString("yyyy-MM-dd HH:mm:ss");
-            min = DateTime.MinValue;
             this.OD_Comp_Date = min.ToString("yyyy-MM-dd HH:mm:ss");
-            min = DateTime.MinValue;
             this.OD_Departed = min.ToString("yyyy-MM-dd HH:mm:ss");
             this.OD_Pic_model = "0";
             this.OD_Pic_dir1 = "";

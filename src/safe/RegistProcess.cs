@@ -212,7 +212,7 @@ namespace FrimsLib.safe
                 data = data + random + sum.ToString();
             }
 
-            string key = Encode.Encryption(256, data);
+            string key = Encode.Encryption(Encode.KEY256, data);
 
             return key;
         }

@@ -127,7 +127,7 @@ namespace FrimsLib.safe
 
             string rawData = data + random + sum.ToString();
 
-            string enToken = Encode.Encryption(128, rawData);
+            string enToken = Encode.Encryption(Encode.KEY128, rawData);
 
             obj.Random = random; 
             obj.Sum = sum.ToString();
@@ -142,7 +142,7 @@ namespace FrimsLib.safe
             return ret;
         }
 
-        private bool TokenInDb(string sql, Result retsult)
+        private bool TokenInDb(string sql, Result result)
         {
             bool ret = false;
 

@@ -254,8 +254,7 @@ namespace ValteVan.texchg
             buffer.Append(Constant.SINGLE_QUOTE);
             buffer.Append(Constant.COMMA);
             buffer.Append(Constant.SINGLE_QUOTE);
-            DateTime now = DateTime.Now;
-            now = now.ToUniversalTime();
+            DateTime now = DateTime.Now.ToUniversalTime();
             buffer.Append(now.ToString("yyyy-MM-dd HH:mm:ss"));
             buffer.Append(Constant.SINGLE_QUOTE);
             buffer.Append(Constant.COMMA);
@@ -401,8 +400,7 @@ namespace ValteVan.texchg
             buffer.Append(Constant.SINGLE_QUOTE);
             buffer.Append(Constant.COMMA);
             buffer.Append(Constant.SINGLE_QUOTE);
-            DateTime now = DateTime.Now;
-            now = now.ToUniversalTime();            
+            DateTime now = DateTime.Now.ToUniversalTime();
             buffer.Append(now.ToString("yyyy-MM-dd HH:mm:ss"));
             buffer.Append(Constant.SINGLE_QUOTE);
             buffer.Append(Constant.COMMA);
@@ -492,9 +490,9 @@ namespace ValteVan.texchg
                     strPMList = sb.ToString();
                 }
             }
-            catch (Exception exp_1)
+            catch (Exception ex)
             {
-                msg = "Error: " + exp_1.Message;
+                msg = "Error: " + ex.Message;
             }
             finally
             {
@@ -555,9 +553,9 @@ namespace ValteVan.texchg
                 cmd.Dispose();
 
             }
-            catch (Exception exp_1)
+            catch (Exception ex)
             {
-                msg = "Error: " + exp_1.Message;
+                msg = "Error: " + ex.Message;
             }
             finally
             {
@@ -612,9 +610,9 @@ namespace ValteVan.texchg
                 nrow = cmd.ExecuteNonQuery();
                 cmd.Dispose();
             }
-            catch (Exception exp_1)
+            catch (Exception ex)
             {
-                msg = exp_1.Message;
+                msg = ex.Message;
             }
             finally
             {
@@ -631,8 +629,7 @@ namespace ValteVan.texchg
         {
             StringBuilder buffer = new StringBuilder(Constant.FIVE);
             buffer.Append("update Brims.dbo.PushRecord set Push_Status='2', Push_Update_Date='");
-            DateTime now = DateTime.Now;
-            now = now.ToUniversalTime();
+            DateTime now = DateTime.Now.ToUniversalTime();
             buffer.Append(now.ToString("yyyy-MM-dd HH:mm:ss"));
             buffer.Append("' where Asset_ID='");
             buffer.Append(EscapeSql(assetId));
@@ -693,9 +690,9 @@ namespace ValteVan.texchg
                 reader.Close();
                 cmd.Dispose();
             }
-            catch (Exception exp_1)
+            catch (Exception ex)
             {
-                msg = "Error: " + exp_1.Message;
+                msg = "Error: " + ex.Message;
             }
             finally
             {
@@ -743,7 +740,7 @@ namespace ValteVan.texchg
             string sRet = CheckDbAuthority(straInput);
             if (sRet == Constant.OK)
             {
-                this.UpateTroubleShotFlag(straInput);
+                this.UpdateTroubleShotFlag(straInput);
             }
 
             return sRet;
@@ -791,9 +788,9 @@ namespace ValteVan.texchg
                     }
                 }
             }
-            catch (Exception exp_1)
+            catch (Exception ex)
             {
-                msg = exp_1.Message;
+                msg = ex.Message;
             }
             finally
             {
@@ -820,7 +817,7 @@ namespace ValteVan.texchg
             return buffer.ToString();
         }
 
-        private void UpateTroubleShotFlag(string[] straIn)
+        private void UpdateTroubleShotFlag(string[] straIn)
         {
             Constant.msg = Constant.OK;
             OdbcConnection conn = null;
@@ -831,14 +828,14 @@ namespace ValteVan.texchg
                 conn = new OdbcConnection(Constant.db_con);
                 conn.Open();
 
-                string sql_update = UpateTroubleShotFlagSql(straIn[Constant.ZERO], straIn[Constant.ONE], straIn[Constant.TWO]);
+                string sql_update = UpdateTroubleShotFlagSql(straIn[Constant.ZERO], straIn[Constant.ONE], straIn[Constant.TWO]);
                 cmd = new OdbcCommand(sql_update, conn);
                 int nrow = cmd.ExecuteNonQuery();
                 cmd.Dispose();
             }
-            catch (Exception exp_1)
+            catch (Exception ex)
             {
-                Constant.msg = exp_1.Message;
+                Constant.msg = ex.Message;
             }
             finally
             {
@@ -849,7 +846,7 @@ namespace ValteVan.texchg
             }
         }
 
-        private string UpateTroubleShotFlagSql(string user, string pswd, string pin)
+        private string UpdateTroubleShotFlagSql(string user, string pswd, string pin)
         {
             StringBuilder buffer = new StringBuilder(Constant.SEVEN);
             buffer.Append("update Brims.dbo.Asset set Asset_TroubleShot='False' where Asset_User='");

@@ -23,7 +23,7 @@ namespace FrimsLib
         {
             DateTime dt1 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-            TimeSpan ts = new TimeSpan(millisecond * 10000);
+            TimeSpan ts = new TimeSpan(millisecond * TimeSpan.TicksPerMillisecond);
             DateTime dt2 = (dt1.Add(ts)).ToLocalTime();
             return dt2;
         }
@@ -45,7 +45,7 @@ namespace FrimsLib
         {
             DateTime dt1 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             
-            TimeSpan ts = new TimeSpan(millisecond * 10000);
+            TimeSpan ts = new TimeSpan(millisecond * TimeSpan.TicksPerMillisecond);
             DateTime dt2 = (dt1.Add(ts)).ToUniversalTime();
             return dt2;
         }
@@ -80,9 +80,9 @@ namespace FrimsLib
             string ret;
 
             DateTime dt = DateTime.Now;
-            DateTime dtUtc = dt.ToLocalTime();
+            DateTime dtLocal = dt.ToLocalTime();
 
-            ret = dtUtc.ToString("yyyy-MM-dd HH:mm:ss");
+            ret = dtLocal.ToString("yyyy-MM-dd HH:mm:ss");
 
             return ret;
         }
@@ -119,12 +119,12 @@ namespace FrimsLib
             return day;
         }
 
-        public static double GetDouble(object oobj)
+        public static double GetDouble(object obj)
         {
             double dbl = 0;
             try
             {
-                dbl = System.Convert.ToDouble(oobj);
+                dbl = System.Convert.ToDouble(obj);
             }
             catch
             {
@@ -145,12 +145,12 @@ namespace FrimsLib
             return dbl;
         }
 
-        public static long GetLong(object oobj)
+        public static long GetLong(object obj)
         {
             long lng = 0;
             try
             {
-                lng = System.Convert.ToInt64(oobj);
+                lng = System.Convert.ToInt64(obj);
             }
             catch
             {
@@ -171,12 +171,12 @@ namespace FrimsLib
             return lng;
         }
 
-        public static int GetInt(object oobj)
+        public static int GetInt(object obj)
         {
             int i = 0;
             try
             {
-                i = System.Convert.ToInt32(oobj);
+                i = System.Convert.ToInt32(obj);
             }
             catch
             {

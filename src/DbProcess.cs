@@ -153,9 +153,9 @@ namespace FrimsLib
 
                 foreach (string sql in list)
                 {
-                    string debug = InsertData(conn, sql);
+                    string err = InsertData(conn, sql);
                     if (errRet == null)
-                        errRet = debug;
+                        errRet = err;
                 }
             }
             return errRet;

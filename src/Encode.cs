@@ -50,10 +50,10 @@ namespace FrimsLib
 
         public static int GetSum(string code)
         {
-            int keyLen = code.Length;
+            int len = code.Length;
 
             int sum = 0;
-            for (int i = 0; i < keyLen; i++)
+            for (int i = 0; i < len; i++)
             {
                 string tmp = code.Substring(i, 1);
                 try
@@ -70,10 +70,10 @@ namespace FrimsLib
 
         public static bool CheckSum(string code, int in_sum)
         {
-            int keyLen = code.Length;
+            int len = code.Length;
 
             int code_sum = 0;
-            for (int i = 0; i < keyLen; i++)
+            for (int i = 0; i < len; i++)
             {
                 string tmp = code.Substring(i, 1);
                 try
@@ -490,11 +490,11 @@ namespace FrimsLib
                         else
                         {
                             long id = reader.GetInt64(0);
-                            long did = reader.GetInt64(1);
+                            long custId = reader.GetInt64(1);
                             if (!reader.IsDBNull(2))
                                 strBBYID = reader.GetString(2).Trim();
                             strAssetId = Convert.ToString(id);
-                            customId = Convert.ToString(did);
+                            customId = Convert.ToString(custId);
                         }
                     }
                     reader.Close();

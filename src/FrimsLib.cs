@@ -757,9 +757,9 @@ namespace FrimsLib
         public static string GetTmpPath()
         {
             string workPath = GetWorkPath();
-            string demoPath = workPath + TMP_PATH;
+            string tmpPath = workPath + TMP_PATH;
 
-            return demoPath;
+            return tmpPath;
         }
 
         public static string CheckPath(string mPath)
@@ -823,7 +823,7 @@ namespace FrimsLib
 
         public static void ClearFolder(string FolderName)
         {
-            DateTime dir = DateTime.Now;
+            DateTime now = DateTime.Now;
 
             DirectoryInfo dir_info = new DirectoryInfo(FolderName);
 
@@ -833,7 +833,7 @@ namespace FrimsLib
                 // Files created less than 7 whole days ago are kept, so a file 6 days 23 hours old
                 // stays. Subfolders are handled first, then this folder is deleted only if it ends
                 // up fully empty. That includes the folder passed in.
-                if ((dir - file_t).Days < 7)
+                if ((now - file_t).Days < 7)
                 {
                     continue;
                 }

@@ -53,10 +53,9 @@ namespace FrimsLib
             bool first = true;
             foreach (T t in list)
             {
-                Object obj = (Object)t;
                 if (!first)
                     strRet += ",";
-                strRet += ser.Serialize(obj);
+                strRet += ser.Serialize(t);
                 first = false;
             }
             strRet += "]";

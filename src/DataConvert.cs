@@ -119,12 +119,12 @@ namespace FrimsLib
             return day;
         }
 
-        public static double GetDouble(object obj)
+        public static double GetDouble(object oobj)
         {
             double dbl = 0;
             try
             {
-                dbl = System.Convert.ToDouble(obj);
+                dbl = System.Convert.ToDouble(oobj);
             }
             catch
             {
@@ -145,12 +145,12 @@ namespace FrimsLib
             return dbl;
         }
 
-        public static long GetLong(object obj)
+        public static long GetLong(object oobj)
         {
             long lng = 0;
             try
             {
-                lng = System.Convert.ToInt64(obj);
+                lng = System.Convert.ToInt64(oobj);
             }
             catch
             {
@@ -171,12 +171,12 @@ namespace FrimsLib
             return lng;
         }
 
-        public static int GetInt(object obj)
+        public static int GetInt(object oobj)
         {
             int i = 0;
             try
             {
-                i = System.Convert.ToInt32(obj);
+                i = System.Convert.ToInt32(oobj);
             }
             catch
             {
